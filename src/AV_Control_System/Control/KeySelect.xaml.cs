@@ -1,0 +1,656 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Torbetor.Common;
+using Torbetor.Model;
+using System.Reflection;
+
+
+namespace Torbetor
+{
+    public partial class KeySelect : UserControl
+    {
+        private KeySetItem m_CurKeySet = new KeySetItem();
+        private TransmitMode m_TransmitMode { get; set; } 
+        private int m_KeyName { get; set; } 
+        ProgramKeySet pCallBack;
+
+        public KeySelect()
+        {
+            InitializeComponent();
+
+            comDevice.ItemsSource = App.m_Database.GetDeviceTypeCollection(true);
+            comProtocol.ItemsSource = App.m_Database.GetControlTypeCollection(null);
+
+            comDevice.SelectedIndex = 0;
+            comProtocol.SelectedIndex = 0;
+        }
+        public void SetKeyName(int keyName,ProgramKeySet pParent=null)
+        {
+            m_KeyName = keyName;
+            pCallBack = pParent;
+        }
+        public string StrToHex(string mStr) 
+        { 
+             try 
+             { 
+                 char[] charValues = mStr.ToCharArray(); 
+                 Byte[] byteValues = new Byte[charValues.Length]; 
+                 for (int i = 0; i < charValues.Length; i++) 
+                     byteValues[i] = (Byte)charValues[i]; 
+                 return BitConverter.ToString(byteValues).Replace("-"," "); 
+             } 
+             catch(Exception ex)
+             {
+                 MessageBox.Show(ex.Message);
+             }
+             return mStr; 
+        } 
+
+        public string HexToStr(string mHex) 
+        { 
+            try 
+            {
+                mHex = mHex.Replace(" ", "");
+                if (mHex.Length <= 0)
+                    return ""; 
+                Byte[] vBytes = new Byte[mHex.Length/2]; 
+
+                for (int i=0; i < mHex.Length; i+=2) 
+                    if (!byte.TryParse(mHex.Substring(i,2), System.Globalization.NumberStyles.HexNumber, null, out vBytes[i/2])) 
+                        vBytes[i/2] = 0; 
+
+                char[] vChars =new char[vBytes.Length]; 
+
+                for (int i = 0; i < vBytes.Length; i++) 
+                    vChars[i] = (char)vBytes[i]; 
+
+                return new String(vChars); 
+            } 
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return mHex; 
+        }
+
+        public void InitKeyValue(KeySetItem keySetValue = null)
+        {
+           if(keySetValue != null)
+           {
+               m_CurKeySet = new KeySetItem(keySetValue);
+               chkIndex.IsChecked = true;
+               comProtocol.Text = keySetValue.CommProtal.ToString();
+               comDevice.Text = keySetValue.DeviceType;
+               comBrand.Text = keySetValue.BrandName;
+               if (comModel.Items.Count > 2)
+               {
+                   for (int i = 2; i < comModel.Items.Count;i++)
+                   {
+                       if ((""==((ModelSource)(comModel.Items[i])).UploadInfo) || (string.Empty == ((ModelSource)(comModel.Items[i])).UploadInfo))
+                       {
+                           if (keySetValue.ModelName.CompareTo(((ModelSource)(comModel.Items[i])).ModelName) == 0)
+                           {
+                               comModel.SelectedIndex = i;
+                           }
+                       }
+                       else
+                       {
+                           string vDBShareValue = keySetValue.UpLoadInfo + "," + keySetValue.UpLoadIP;
+                           if ((keySetValue.ModelName.CompareTo(((ModelSource)(comModel.Items[i])).ModelName) == 0) && (vDBShareValue.CompareTo(((ModelSource)(comModel.Items[i])).UploadInfo) == 0))
+                           {
+                               comModel.SelectedIndex = i;
+                           }
+                       }      
+                   }
+               }
+               comFunction.Text = keySetValue.FunctionType;
+               txtCode.Text = keySetValue.ControlCode;
+
+               if(ControlType.RS232 == keySetValue.CommProtal && (!keySetValue.IsHEX))
+               {
+                   txtCode.Text = StrToHex(keySetValue.ControlCode);
+               }
+               txtSerialCode.Text = keySetValue.SerialPortCfg;
+               if (comProtocol.Text == "DC12V")
+               {
+                   txtSerialCode.Text = "";
+               }
+               delayTime.Value = ((short)(keySetValue.DelayTime & 0xFFFF));
+           }
+        }
+        public bool IsUsed()
+        {
+            return(true==chkIndex.IsChecked);
+        }
+        public KeySetItem GetValue()
+        {
+            m_CurKeySet.DelayTime = delayTime.Value.Value;
+            m_CurKeySet.ControlCode = txtCode.Text;
+            m_CurKeySet.IsUsed = Convert.ToBoolean(chkIndex.IsChecked);
+            KeySetItem keySetValue = App.m_Database.GetKeySetItem(m_CurKeySet);
+            if (keySetValue == null)
+                return null;
+
+            keySetValue.IsUsed = m_CurKeySet.IsUsed;
+            keySetValue.DelayTime = m_CurKeySet.DelayTime;
+            if (m_CurKeySet.IsUsed)
+            {
+                return keySetValue;
+            }
+            return null;
+        }
+        public void SetKeyTransmitMode(TransmitMode mode)
+        {
+            m_TransmitMode = mode;
+            if (mode == TransmitMode.Simultaneous)
+            {
+                delayTime.IsEnabled = true;
+            }
+            else
+            {
+                delayTime.IsEnabled = false;
+            }
+
+        }
+
+        private void comDevice_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if(e.AddedItems.Count > 0)
+            {
+                if(e.AddedItems[0].ToString() == "Add New")
+                {
+                   AddNew add = new AddNew(new KeySetItem(m_CurKeySet), m_KeyName, "Add New");
+                   if (ConstValue.g_programWnd != null)
+                   {
+                       add.Owner = (ConstValue.g_programWnd);
+                   }
+                   add.ShowDialog();
+                   comDevice.ItemsSource = App.m_Database.GetDeviceTypeCollection(true, m_CurKeySet.CommProtal);
+                   comDevice.SelectedIndex = 0;
+                }
+                else
+                {
+                    comBrand.IsEnabled = true;
+                    comModel.IsEnabled = true;
+                    m_CurKeySet.DeviceType = e.AddedItems[0].ToString();
+                    if (comDevice.SelectedIndex > 1)
+                    {
+                        comBrand.ItemsSource = App.m_Database.GetBrandNameCollection(m_CurKeySet.DeviceType, true, m_CurKeySet.CommProtal);
+                    }
+                    if(m_CurKeySet.DeviceType == "relay link")
+                    {
+                        comModel.ItemsSource = null;
+                        comFunction.ItemsSource = null;
+                        comBrand.SelectedIndex = 2;
+                        comBrand.Text = "magic";
+                        comModel.Text = "IPA T RLY4";
+                        comBrand.IsEnabled = false;
+                        comModel.IsEnabled = false;
+                    }
+                    else
+                    {
+                        comBrand.SelectedIndex = 0;
+                        comModel.ItemsSource = null;
+                        comFunction.ItemsSource = null;
+                    }
+                }
+            }
+            else
+            {
+                comBrand.ItemsSource = null;
+                comBrand.SelectedIndex = 0;
+                comModel.ItemsSource = null;
+                comFunction.ItemsSource = null;
+            }  
+        }
+
+        private void comProtocol_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.AddedItems.Count > 0)
+            {
+                if (e.AddedItems[0].ToString() == "Add New")
+                {
+                    AddNew add = new AddNew(new KeySetItem(m_CurKeySet), m_KeyName, "Add New");
+                    if (ConstValue.g_programWnd != null)
+                    {
+                        add.Owner = (ConstValue.g_programWnd);
+                    }
+                    add.ShowDialog();
+                    return;
+                }
+                comDevice.IsEnabled = true;
+                comBrand.IsEnabled = true;
+                comModel.IsEnabled = true;
+
+                switch (e.AddedItems[0].ToString())
+                {
+                    case "RS-232":
+                        m_CurKeySet.CommProtal = ControlType.RS232;
+                        break;
+                    case "IR":
+                        m_CurKeySet.CommProtal = ControlType.IR;
+                        break;
+                    case "DC12V":
+                        break;
+                    default:
+                        m_CurKeySet.CommProtal = ControlType.Unknown;
+                        break;
+                }
+                if(IsUsed())
+                {
+                    if (this.pCallBack != null)
+                        pCallBack.ScanProtocalNum();
+                }
+                switch (e.AddedItems[0].ToString())
+                {
+                    case "RS-232":
+                        if (IsUsed() && (this.pCallBack != null) && (pCallBack.iCountRS > 4))
+                        {
+                            CopyFailed messageWindow = new CopyFailed(@"There is a limit of 3 x commands for each type of command e.g. a fully populated button would be 3 x IR, 4 x RS-232, 3 x 12v.", "");
+                            messageWindow.ShowDialog();
+                            comProtocol.SelectedIndex = 1;
+                            return;
+                        }
+                        m_CurKeySet.CommProtal = ControlType.RS232;
+                        break;
+                    case "IR":
+                        if (IsUsed() && (this.pCallBack != null) && (pCallBack.iCountIR > 3))
+                        {
+                            CopyFailed messageWindow = new CopyFailed(@"There is a limit of 3 x commands for each type of command e.g. a fully populated button would be 3 x IR, 4 x RS-232, 3 x 12v.", "");
+                            messageWindow.ShowDialog();
+                            comProtocol.SelectedIndex = 0;
+                            return;
+                        }
+                        m_CurKeySet.CommProtal = ControlType.IR;
+                        break;
+                    case "DC12V":
+                        if (IsUsed() && (this.pCallBack != null) && (pCallBack.iCountDC > 3))
+                        {
+                            CopyFailed messageWindow = new CopyFailed(@"There is a limit of 3 x commands for each type of command e.g. a fully populated button would be 3 x IR, 4 x RS-232, 3 x 12v.", "");
+                            messageWindow.ShowDialog();
+                            comProtocol.SelectedIndex = 0;
+                            return;
+                        }
+                        m_CurKeySet.CommProtal = ControlType.DC12V;
+                        break;
+                    default:
+                        m_CurKeySet.CommProtal = ControlType.Unknown;
+                        return;
+                }
+                if (m_CurKeySet.CommProtal != ControlType.Unknown)
+                {
+                    txtCode.Text = string.Empty;
+                    txtSerialCode.Text = string.Empty;
+                    txtSerialCode.IsEnabled = butEdit.IsEnabled =txtCode.IsEnabled = false;
+                    comDevice.ItemsSource = App.m_Database.GetDeviceTypeCollection(true, m_CurKeySet.CommProtal);
+                }
+                else
+                {
+                    if (comFunction.SelectedIndex > 1 && comBrand.SelectedIndex > 1 && comModel.SelectedIndex > 1)
+                    {
+                        txtSerialCode.Text = App.m_Database.GetSerialCfg(m_CurKeySet);
+                        txtSerialCode.IsEnabled = butEdit.IsEnabled =txtCode.IsEnabled = true;
+                    }
+                    else
+                    {
+                        txtSerialCode.IsEnabled = butEdit.IsEnabled =txtCode.IsEnabled = true;
+                    }
+                }
+                if (ControlType.DC12V == m_CurKeySet.CommProtal)
+                {
+                    comBrand.ItemsSource = null;
+                    comModel.ItemsSource = null;
+                    comFunction.ItemsSource = null;
+                    comDevice.SelectedIndex = 2;
+                    comDevice.Text = "N/A";
+                    comBrand.Text = "N/A";
+                    comModel.Text = "N/A";
+                    comDevice.IsEnabled = false;
+                    comBrand.IsEnabled = false;
+                    comModel.IsEnabled = false;
+                    
+                    
+                }
+                else
+                {
+                    comDevice.SelectedIndex = 0;
+                    comBrand.ItemsSource = null;
+                    comModel.ItemsSource = null;
+                    comFunction.ItemsSource = null;
+                   
+                }
+                
+                
+
+            }
+            else
+            {
+                comDevice.SelectedIndex = 0;
+                comBrand.ItemsSource = null;
+                comModel.ItemsSource = null;
+                comFunction.ItemsSource = null;
+            }
+        }
+        private void comBrand_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.AddedItems.Count > 0)
+            {
+                if (e.AddedItems[0].ToString() == "Add New")
+                {
+                    AddNew add = new AddNew(new KeySetItem(m_CurKeySet), m_KeyName, "Add New");
+                    if (ConstValue.g_programWnd != null)
+                    {
+                        add.Owner = ConstValue.g_programWnd;
+                    }
+                    add.ShowDialog();
+                    comBrand.SelectedIndex = 0;
+                    if (comDevice.SelectedIndex > 1)
+                        comBrand.ItemsSource = App.m_Database.GetBrandNameCollection(m_CurKeySet.DeviceType, true, m_CurKeySet.CommProtal);
+                    return;
+                }
+                m_CurKeySet.BrandName = e.AddedItems[0].ToString();
+
+                comModel.ItemsSource = (App.m_Database.GetModelNameCollection1(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, true, m_CurKeySet.CommProtal));
+                comModel.DisplayMemberPath = "ModelName";
+                 comModel.SelectedValuePath="UploadInfo";
+            }
+            else
+            {
+                comModel.ItemsSource = null;
+            }
+
+            comModel.SelectedIndex = 0;
+            comFunction.ItemsSource = null;
+        }
+
+        private void comModel_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.AddedItems.Count > 0)
+            {
+                if (((ModelSource)comModel.SelectedItem).ModelName.ToString() == "Add New")
+                {
+                    AddNew add = new AddNew(new KeySetItem(m_CurKeySet), m_KeyName, "Add New");
+                    if (ConstValue.g_programWnd != null)
+                    {
+                        add.Owner = ConstValue.g_programWnd;
+                    }
+                    add.ShowDialog();
+                    comModel.SelectedIndex = 0;
+                    if (comDevice.SelectedIndex > 1 && comBrand.SelectedIndex > 1)
+                    {
+                        comModel.ItemsSource = App.m_Database.GetModelNameCollection1(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, true, m_CurKeySet.CommProtal);
+                        comModel.DisplayMemberPath = "ModelName";
+                        comModel.SelectedValuePath = "UploadInfo";
+                    }
+                    return;
+                }
+                m_CurKeySet.ModelName = ((ModelSource)comModel.SelectedItem).ModelName; 
+                string m_CurKeySetUploadStr = comModel.SelectedValue.ToString();
+                string vTemp = string.Empty;
+                string vTempIP = string.Empty;
+                bool IsShared = false;                
+                try
+                {
+                    if (""==m_CurKeySetUploadStr || string.Empty==m_CurKeySetUploadStr)
+                    {
+                        vTemp = string.Empty;
+                        vTempIP=string.Empty;
+                        IsShared = false;
+                    }
+                    else
+                    {
+                        char  []separator={','};
+                        string[] utArray = m_CurKeySetUploadStr.Split(separator);
+
+                        if (utArray[0]!=""  && utArray[0] != string.Empty)
+                        {
+                           vTemp=utArray[0];
+                           IsShared = true;
+                        }
+                        if (utArray[1]!="" && utArray[1] != string.Empty)
+                        {
+                            vTempIP = utArray[1];
+                            IsShared = true;
+                        }
+                    } 
+                }
+                catch
+                {
+                }
+                m_CurKeySet.UpLoadInfo = vTemp;
+                m_CurKeySet.UpLoadIP = vTempIP;
+                m_CurKeySet.IsShared = IsShared;
+                comFunction.ItemsSource = App.m_Database.GetFunctionCollection_share(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, m_CurKeySet.ModelName, m_CurKeySet.CommProtal, m_CurKeySet.UpLoadInfo, m_CurKeySet.UpLoadIP, IsShared, true);
+             }
+            else
+            {
+                comFunction.ItemsSource = null;
+            }
+            comFunction.SelectedIndex = 0;
+        }
+
+        private void comFunction_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.AddedItems.Count > 0)
+            {
+                if (e.AddedItems[0].ToString() == "Add New")
+                {
+                    AddNew add = new AddNew(new KeySetItem(m_CurKeySet), m_KeyName, "Add New");
+                    if (ConstValue.g_programWnd != null)
+                    {
+                        add.Owner = ConstValue.g_programWnd;
+                    }
+                    add.ShowDialog();
+                    comFunction.SelectedIndex = 0;
+                    if (comDevice.SelectedIndex > 1 && comBrand.SelectedIndex > 1 && comModel.SelectedIndex > 1)
+                        comFunction.ItemsSource = App.m_Database.GetFunctionCollection_share(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, m_CurKeySet.ModelName, m_CurKeySet.CommProtal,m_CurKeySet.UpLoadInfo,m_CurKeySet.UpLoadIP,m_CurKeySet.IsShared, true);
+                    return;
+                }
+                m_CurKeySet.FunctionType = e.AddedItems[0].ToString();
+                if (m_CurKeySet.CommProtal != ControlType.DC12V)
+                {
+                    KeySetItem keySetVal = App.m_Database.GetKeySetItem(m_CurKeySet);
+                    if (keySetVal != null)
+                    {
+                        txtCode.Text = keySetVal.ControlCode;
+                        if (ControlType.RS232 == m_CurKeySet.CommProtal)
+                        {
+                            if (!keySetVal.IsHEX)
+                            {
+                                txtCode.Text = StrToHex(txtCode.Text);
+                            }
+                        }
+                        txtSerialCode.Text = keySetVal.SerialPortCfg;
+                        m_CurKeySet.SerialPortCfg = txtSerialCode.Text;
+                    }
+                    else
+                    {
+                        txtCode.Text = string.Empty;
+                        txtSerialCode.Text = string.Empty;
+                        m_CurKeySet.SerialPortCfg = txtSerialCode.Text;
+                    }
+                }
+                else
+                {
+                    txtCode.Text = App.m_Database.GetControlCode(m_CurKeySet);
+                    txtSerialCode.Text = string.Empty;
+                    m_CurKeySet.SerialPortCfg = txtSerialCode.Text;
+                }
+            }
+
+            if (comFunction.SelectedIndex > 1 && comBrand.SelectedIndex > 1 
+                                                   && comModel.SelectedIndex > 1 && comDevice.SelectedIndex > 1)
+            {
+                txtSerialCode.IsEnabled = butEdit.IsEnabled = txtCode.IsEnabled = true;
+            }
+            else
+            {
+                txtSerialCode.IsEnabled = butEdit.IsEnabled = txtCode.IsEnabled = false;
+            }
+        }
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            AddNew edit = new AddNew(new KeySetItem(m_CurKeySet), m_KeyName, "Edit");
+            if (ConstValue.g_programWnd != null)
+            {
+                edit.Owner = ConstValue.g_programWnd;
+            }
+            if (false != edit.ShowDialog())
+            {
+                comDevice.ItemsSource = App.m_Database.GetDeviceTypeCollection(true, ControlType.RS232);
+                comProtocol.ItemsSource = App.m_Database.GetControlTypeCollection(null);
+
+                comDevice.SelectedIndex = 0;
+                comProtocol.SelectedIndex = 0;
+            }
+
+        }
+
+        public ControlType GetCurKeyControlType()
+        {
+            return m_CurKeySet.CommProtal;
+        }
+
+        private void UseCk_Click(object sender, RoutedEventArgs e)
+        {
+            if (chkIndex.IsChecked == true && this.pCallBack != null)
+            {
+                pCallBack.ScanProtocalNum();
+
+                switch (m_CurKeySet.CommProtal)
+                {
+                    case ControlType.RS232:
+                        if ((this.pCallBack != null) && (pCallBack.iCountRS)>4)
+                        {
+                            CopyFailed messageWindow = new CopyFailed(@"There is a limit of 3 x commands for each type of command e.g. a fully populated button would be 3 x IR, 4 x RS-232, 3 x 12v.", "");
+                            messageWindow.ShowDialog();
+                            comProtocol.SelectedIndex = 1;
+                        }
+                        else
+                            m_CurKeySet.CommProtal = ControlType.RS232;
+                            break;
+
+
+                    case ControlType.IR:
+                        if ((this.pCallBack != null) && (pCallBack.iCountIR) > 3)
+                        {
+                            CopyFailed messageWindow = new CopyFailed(@"There is a limit of 3 x commands for each type of command e.g. a fully populated button would be 3 x IR, 4 x RS-232, 3 x 12v.", "");
+                            messageWindow.ShowDialog();
+                            comProtocol.SelectedIndex = 0;
+                        }
+                        else
+                            m_CurKeySet.CommProtal = ControlType.IR;
+                        break;
+                    case ControlType.DC12V:
+                        if (IsUsed() && (this.pCallBack != null) && (pCallBack.iCountDC) > 3)
+                        {
+                            CopyFailed messageWindow = new CopyFailed(@"There is a limit of 3 x commands for each type of command e.g. a fully populated button would be 3 x IR, 4 x RS-232, 3 x 12v.", "");
+                            messageWindow.ShowDialog();
+                            comProtocol.SelectedIndex = 0;
+                        }
+                        else
+                            m_CurKeySet.CommProtal = ControlType.DC12V;
+                        break;
+                    default:
+                        m_CurKeySet.CommProtal = ControlType.Unknown;
+                        break;
+                }
+            }
+        }
+
+        public struct structCurDel
+        {
+            public string m_CurrentDelete { get; set; }
+            public string m_cmbID { get; set; }
+        }
+
+        structCurDel m_stucCurDel;
+        private void com_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ComboBox tempCb = sender as ComboBox;
+            PropertyInfo pHighlightedItem = tempCb.GetType().GetProperty("HighlightedItem", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Static);
+
+            try
+            {
+                if (pHighlightedItem != null)
+                {
+                    string curItemObject = pHighlightedItem.GetValue(sender, null) as string;
+                    m_stucCurDel.m_CurrentDelete = curItemObject.ToString();
+                    m_stucCurDel.m_cmbID = tempCb.Name.ToString();
+                }
+
+                ContextMenu cxMenu = new ContextMenu();
+                MenuItem item = new MenuItem();
+
+                item.Header = "delete";
+                item.Click += new RoutedEventHandler(Delete_Click);
+
+                cxMenu.Items.Add(item);
+                tempCb.ContextMenu = cxMenu;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void Delete_Click(object sender, RoutedEventArgs e)
+        {
+            string[] DeleItemInfoResult={string.Empty,string.Empty,string.Empty,string.Empty,string.Empty};
+            if(m_CurKeySet!=null)
+            {
+                if(m_CurKeySet.CommProtal==ControlType.RS232)
+                {
+                    DeleItemInfoResult[3] = "RS-232";
+                }
+                else if(m_CurKeySet.CommProtal == ControlType.IR)
+                {
+                    DeleItemInfoResult[3] = "IR";
+                }
+                else
+                {
+                    DeleItemInfoResult[3] = "DC12V";
+                }
+                if(m_CurKeySet.DeviceType!=null && m_CurKeySet.DeviceType!="" && m_CurKeySet.DeviceType!=string.Empty && m_CurKeySet.DeviceType !="Select")
+                {
+                    DeleItemInfoResult[0] = m_CurKeySet.DeviceType;
+                }
+                if(m_CurKeySet.BrandName != null  && m_CurKeySet.BrandName!="" && m_CurKeySet.BrandName!=string.Empty && m_CurKeySet.BrandName != "Select")
+                {
+                    DeleItemInfoResult[1] = m_CurKeySet.BrandName;
+                }
+                if(m_CurKeySet.ModelName!=null && m_CurKeySet.ModelName!="" && m_CurKeySet.ModelName!=string.Empty && m_CurKeySet.ModelName!="Select")
+                {
+                    DeleItemInfoResult[2] = m_CurKeySet.ModelName;
+                }
+                if(m_CurKeySet.FunctionType!=null && m_CurKeySet.FunctionType!="" && m_CurKeySet.FunctionType!=string.Empty && m_CurKeySet.FunctionType!="Select")
+                {
+                    DeleItemInfoResult[4] = m_CurKeySet.FunctionType;
+                }                                  
+            }
+            if(m_stucCurDel.m_cmbID =="comDevice")
+            {
+                DeleItemInfoResult[0] = m_stucCurDel.m_CurrentDelete;
+            }
+            if(m_stucCurDel.m_cmbID=="comBrand")
+            {
+                DeleItemInfoResult[1] = m_stucCurDel.m_CurrentDelete;
+            }
+            if(m_stucCurDel.m_cmbID =="comModel")
+            {
+                DeleItemInfoResult[2] = m_stucCurDel.m_CurrentDelete;
+            }
+            if(m_stucCurDel.m_cmbID == "comFunction")
+            {
+                DeleItemInfoResult[4] = m_stucCurDel.m_CurrentDelete;
+            }
+            App.m_Database.DeleteUserKeySetItem(DeleItemInfoResult);
+            comDevice.ItemsSource = App.m_Database.GetDeviceTypeCollection(true, ControlType.RS232);
+            comProtocol.ItemsSource = App.m_Database.GetControlTypeCollection(null);
+            comDevice.SelectedIndex = 0;
+            comProtocol.SelectedIndex = 0;
+            MessageBox.Show("Delete compeletely");
+        }
+    }
+}
