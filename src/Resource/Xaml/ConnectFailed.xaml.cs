@@ -16,10 +16,12 @@ namespace Torbetor
 
         private void butFunction_Click(object sender, RoutedEventArgs e)
         {
+            this.Close();
         }
 
         private void butCancel_Click(object sender, RoutedEventArgs e)
         {
+            this.Close();
         }
     }
 }

@@ -1,6 +1,5 @@
 using Torbetor.Common;
 using Torbetor.Model;
-using Torbetor.Properties;
 
 using System;
 using System.Data;
