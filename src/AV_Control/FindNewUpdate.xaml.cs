@@ -213,7 +213,7 @@ namespace Torbetor
                 WebClient wc = new WebClient();
 
                 //download database file
-                string strStdDbName = System.Windows.Forms.Application.StartupPath+"/dat/stand_net_db.sdf";
+                string strStdDbName = System.Windows.Forms.Application.StartupPath + Common.ConstValue.StandNetSQLName;
                 
                 try
                 {

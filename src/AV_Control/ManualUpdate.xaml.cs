@@ -99,7 +99,7 @@ namespace Torbetor
                 string strVersion = iniStat.IniReadValue("ver", "version");
                 if (strVersion != null && strVersion != "" && m_strVersion.CompareTo(strVersion) != 0)
                 {
-                    string strStdDbName = System.Windows.Forms.Application.StartupPath+"/dat/stand_db.sdf";
+                    string strStdDbName = System.Windows.Forms.Application.StartupPath + Common.ConstValue.StandSQLName;
 
                     try
                     {

@@ -97,7 +97,7 @@ namespace Torbetor.Protocol
                     using (MemoryStream objMemory = new MemoryStream(i))
                     {
                         objMemory.Write(ms.ToArray(), 0, i);
-                        byte[] data = new ProtocolDate(objMemory, ControlType.RS232, 0, false).GetValue();
+                        byte[] data = new ProtocolDate(objMemory, ControlType.SDG833, 0, false).GetValue();
 
                         m_Serial.SendData(data, "Send RS232 Model A Code", true, false);
                     }
