@@ -41,6 +41,7 @@ namespace Torbetor
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             this.Visibility = Visibility.Collapsed;
+            e.Cancel = true;
         }
 
         private static Byte[] HexStringToByteArray(String s)

@@ -58,6 +58,11 @@ namespace Torbetor
         {
         }
 
+        private void menuDebug_Click(object sender, RoutedEventArgs e)
+        {
+            ConstValue.WndDebug.Show();
+        }
+
         private void Window_Closed(object sender, EventArgs e)
         {
             Application.Current.Shutdown();//关闭主窗口的时候关闭所有窗口
