@@ -9,6 +9,12 @@ namespace Xceed.Wpf.Toolkit
 {
     public class ShortUpDown : TextBox
     {
+        /// <summary>Starts at 0: the callers read Value.Value of a box the user has not filled.</summary>
+        public ShortUpDown()
+        {
+            Text = "0";
+        }
+
         public short Minimum { get; set; } = short.MinValue;
 
         public short Maximum { get; set; } = short.MaxValue;

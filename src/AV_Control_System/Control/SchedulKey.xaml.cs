@@ -33,8 +33,6 @@ namespace Torbetor
             }
             comHour.SelectedIndex = 0;
             comMinute.SelectedIndex = 0;
-            // KeySelect.GetValue reads delayTime.Value.Value, which is empty until InitKeyValue fills it
-            keySelect.delayTime.Value = 0;
         }
 
         public bool IsSelected
