@@ -2140,9 +2140,73 @@ namespace Torbetor.Protocol
                     return iRet;
                 }
                 SendDV12CodeAndMode(vDC12SendCodeMode, vDC12CodeMode, 0);
+
+                iRet++;
+                if (IsCancel == true)
+                {
+                    return iRet;
+                }
+                SendCurrentDateTime();
+                SendSchedules();
             }
             iRet = 123456;
             return iRet;
+        }
+
+        /// <summary>
+        /// send the schedules as ReadSchedule reads them back: each IR / RS232 command gets an alarm code slot
+        /// (24 of each), DC12V times fill the 6 DC12V slots; a slot holds up to 7 times
+        /// </summary>
+        private static void SendSchedules()
+        {
+            List<KeySetItem> irCodes = new List<KeySetItem>();
+            List<KeySetItem> rs232Codes = new List<KeySetItem>();
+            List<AlarmDate> alarmIR = new List<AlarmDate>();
+            List<AlarmDate> alarmRS232 = new List<AlarmDate>();
+            List<AlarmDate> alarmDV12 = new List<AlarmDate>();
+            List<string> alarmFuncID = new List<string>();
+            List<ControlType> lstControlType = new List<ControlType>();
+            foreach (SchduleItem item in ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules)
+            {
+                ControlType type = item.keySetInfo.CommProtal;
+                AlarmDate alarm = new AlarmDate() { Hour = item.schduleTime.Hour, Minute = item.schduleTime.Minute, Days = (byte)item.iAlarmDays };
+                if (type == ControlType.DC12V)
+                {
+                    alarm.IsStartVoltage = (item.keySetInfo.FunctionType == "Start Voltage");
+                    alarm.FuncID = "DC12V" + (alarmDV12.Count / 7);
+                    alarmDV12.Add(alarm);
+                }
+                else
+                {
+                    List<KeySetItem> codes = (type == ControlType.IR) ? irCodes : rs232Codes;
+                    if (!codes.Contains(item.keySetInfo))
+                    {
+                        if (codes.Count >= 24)
+                        {
+                            continue;
+                        }
+                        codes.Add(item.keySetInfo);
+                    }
+                    alarm.FuncID = type.ToString() + codes.IndexOf(item.keySetInfo);
+                    ((type == ControlType.IR) ? alarmIR : alarmRS232).Add(alarm);
+                }
+                if (!alarmFuncID.Contains(alarm.FuncID))
+                {
+                    alarmFuncID.Add(alarm.FuncID);
+                    lstControlType.Add(type);
+                }
+            }
+
+            using (MemoryStream objIrMemory = new MemoryStream(24 * 512))
+            {
+                for (int i = 0; i < 24; i++)
+                {
+                    objIrMemory.Write(i < irCodes.Count ? IRSetting(1, i, TransmitMode.Alarm, irCodes[i], true) : new byte[512], 0, 512);
+                }
+                SendAlarmIRKey(objIrMemory);
+            }
+            SendAlarmRS232Code(new ObservableCollection<KeySetItem>(rs232Codes));
+            SendAlarmSetting(alarmIR, alarmRS232, alarmDV12, alarmFuncID, lstControlType);
         }
 
         /// <summary>
@@ -2183,6 +2247,8 @@ namespace Torbetor.Protocol
                 ReadRS232Code();
 
                 ReadDV12InfoA();
+
+                ReadSchedule();
 
                 iRet = 1;
             }
