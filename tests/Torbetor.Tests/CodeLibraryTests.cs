@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Torbetor.Common;
+using Torbetor.Database;
 using Torbetor.Model;
 using Xunit;
 
@@ -39,13 +40,6 @@ namespace Torbetor.Tests
                     return cmd.ExecuteScalar();
                 }
             }
-        }
-
-        // SQLiteDBInterface is internal, and Mono aborts while reading Torbetor.exe's InternalsVisibleTo
-        // (its assembly attributes name PresentationCore), so it is called through reflection.
-        protected static object Sqlite(string method, params object[] args)
-        {
-            return typeof(KeySetItemInstance).Assembly.GetType("Torbetor.Database.SQLiteDBInterface").GetMethod(method).Invoke(null, args);
         }
 
         protected static string Row(KeySetItem k)
@@ -167,8 +161,8 @@ namespace Torbetor.Tests
             Sql("user_db.db3", "INSERT INTO ControlInfo VALUES(3,'TV','Sony','KDL-55','IR','Power','0000 0072','')");
 
             // KeySelect's condition array: device, brand, model, protocol, function ("" = any)
-            Assert.Equal(2, Sqlite("DeleteUserCollectionFromeDB", new[] { "TV", "Sony", "KDL-40", "IR", "" }, "data source=./dat/user_db.db3"));
-            Assert.Equal(0, Sqlite("DeleteUserCollectionFromeDB", new[] { "relay link", "magic", "IPA T RLY4", "RS-232", "" }, "data source=./dat/user_db.db3"));
+            Assert.Equal(2, SQLiteDBInterface.DeleteUserCollectionFromeDB(new[] { "TV", "Sony", "KDL-40", "IR", "" }, "data source=./dat/user_db.db3"));
+            Assert.Equal(0, SQLiteDBInterface.DeleteUserCollectionFromeDB(new[] { "relay link", "magic", "IPA T RLY4", "RS-232", "" }, "data source=./dat/user_db.db3"));
             Db.LoadFromDatabase();
 
             Assert.Equal(new[] { "Select", "Add New", "KDL-55" }, Db.GetModelNameCollection1("TV", "Sony", true, ControlType.IR).Select(m => m.ModelName));
@@ -221,7 +215,7 @@ namespace Torbetor.Tests
         public void GetKeyInfoFromDB_FindsTheCodeADeviceReports()
         {
             // ReadRS232Code: id 7 of the standard library, neither user-defined nor shared
-            var k = (KeySetItem)Sqlite("GetKeyInfoFromDB", 7, ControlType.RS232, false, false);
+            var k = SQLiteDBInterface.GetKeyInfoFromDB(7, ControlType.RS232, false, false);
 
             Assert.Equal("7|relay link|magic|IPA T RLY4|RS232|relay2_on|01|9600,0,1,8|False|False|False||", Row(k));
         }
@@ -232,25 +226,25 @@ namespace Torbetor.Tests
             Sql("user_db.db3", UserTv);
             Sql("share_db.db3", SharedEpson);
 
-            Assert.Equal("1|TV|Sony|KDL-40|IR|Power|0000 006d||False|True|False||", Row((KeySetItem)Sqlite("GetKeyInfoFromDB", 1, ControlType.IR, true, false)));
+            Assert.Equal("1|TV|Sony|KDL-40|IR|Power|0000 006d||False|True|False||", Row(SQLiteDBInterface.GetKeyInfoFromDB(1, ControlType.IR, true, false)));
             Assert.Equal("1|Projector|Epson|EB-X41|RS232|Power On|PWR ON|9600,0,1,8|False|True|True|Office A|10.0.0.1",
-                         Row((KeySetItem)Sqlite("GetKeyInfoFromDB", 1, ControlType.RS232, true, true)));
-            Assert.Equal("1|N/A|N/A|N/A|DC12V|Start Voltage|0x02||False|True|False||", Row((KeySetItem)Sqlite("GetKeyInfoFromDB", 1, ControlType.DC12V, false, false)));
+                         Row(SQLiteDBInterface.GetKeyInfoFromDB(1, ControlType.RS232, true, true)));
+            Assert.Equal("1|N/A|N/A|N/A|DC12V|Start Voltage|0x02||False|True|False||", Row(SQLiteDBInterface.GetKeyInfoFromDB(1, ControlType.DC12V, false, false)));
             // a standard id read back under another protocol is unknown (the reader then shows "Unknown")
-            Assert.Null(Sqlite("GetKeyInfoFromDB", 3, ControlType.IR, false, false));
+            Assert.Null(SQLiteDBInterface.GetKeyInfoFromDB(3, ControlType.IR, false, false));
         }
 
         [Fact]
         public void StandardRs232Codes_AreHexOnlyWhenHexinfoSaysSo()
         {
             Sql("stand_db.db3", "INSERT INTO HEXINFO VALUES(3,1)");
-            Assert.True(((KeySetItem)Sqlite("GetKeyInfoFromDB", 3, ControlType.RS232, false, false)).IsHEX);
+            Assert.True(SQLiteDBInterface.GetKeyInfoFromDB(3, ControlType.RS232, false, false).IsHEX);
 
             // a standard library without HEXINFO still loads, as text codes
             Sql("stand_db.db3", "DROP TABLE HEXINFO");
             Db.LoadFromDatabase();
             Assert.Equal(18, Db.KeySetItemCollection.Count(k => !k.IsHEX));
-            Assert.Equal("3|relay link|magic|IPA T RLY4|RS232|relay1_on|01|9600,0,1,8|False|False|False||", Row((KeySetItem)Sqlite("GetKeyInfoFromDB", 3, ControlType.RS232, false, false)));
+            Assert.Equal("3|relay link|magic|IPA T RLY4|RS232|relay1_on|01|9600,0,1,8|False|False|False||", Row(SQLiteDBInterface.GetKeyInfoFromDB(3, ControlType.RS232, false, false)));
         }
     }
 }
