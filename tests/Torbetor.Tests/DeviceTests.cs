@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Torbetor.Common;
@@ -129,6 +130,27 @@ namespace Torbetor.Tests
             // SendKeySetting: the RS-232 block goes where ReadRS232Code reads key 1 (0x33400), 6 x 512 bytes
             var rs232 = new ProtocolDate(new MemoryStream(new byte[512 * 6]), ControlType.SDG833, 0);
             Assert.Equal("03 34 00 06", Hex(rs232.Address, 0, 3) + " " + rs232.Length.ToString("X2"));
+        }
+
+        [Fact]
+        public void ScheduleFrame_PutsEachTimeInItsCommandSlotAsReadScheduleReadsIt()
+        {
+            // the n-th alarm code of a type owns the n-th 21-byte slot of its area: 7 x (hour BCD, minute BCD, day bits)
+            var funcIds = new List<string> { "IR0", "IR1", "RS2320", "DC12V0" };
+            var types = new List<ControlType> { ControlType.IR, ControlType.IR, ControlType.RS232, ControlType.DC12V };
+            var ir = new List<AlarmDate> { new AlarmDate { FuncID = "IR1", Hour = 7, Minute = 30, Days = 0x41 }, new AlarmDate { FuncID = "IR1", Hour = 23, Minute = 59, Days = 0x7F } };
+            var rs232 = new List<AlarmDate> { new AlarmDate { FuncID = "RS2320", Hour = 12, Minute = 5, Days = 0x01 } };
+            var dc12v = new List<AlarmDate> { new AlarmDate { FuncID = "DC12V0", Hour = 6, Minute = 0, Days = 0x1F, IsStartVoltage = true }, new AlarmDate { FuncID = "DC12V0", Hour = 22, Minute = 10, Days = 0x1F } };
+            byte[] frame = AlarmProDate.GetAlarmProDate(ir, rs232, dc12v, funcIds, types);
+
+            // BB^30^04^10^00^04^04 = 9F; the times XOR to 91; 9F^91 = 0E
+            Assert.Equal(7 + 2048 + 4, frame.Length);
+            Assert.Equal("BB 30 04 10 00 04 04", Hex(frame, 0, 7));
+            Assert.True(frame.Skip(7).Take(21).All(b => b == 0));
+            Assert.Equal("07 30 41 23 59 7F 00", Hex(frame, 7 + 21, 7));
+            Assert.Equal("12 05 01 00", Hex(frame, 7 + 512, 4));
+            Assert.Equal("86 00 1F 62 10 1F 00", Hex(frame, 7 + 1536, 7)); // Start Voltage 0x80, Stop Voltage 0x40
+            Assert.Equal("0E 0E FE 1F", Hex(frame, 2055, 4));
         }
     }
 }
