@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Torbetor.Common;
 using Torbetor.Model;
-using Torbetor.Protocol;
 
 namespace Torbetor
 {
@@ -78,7 +77,7 @@ namespace Torbetor
         {
             if ((this.m_CurKeySet.CommProtal == ControlType.RS232) && (bHex != this.m_IsHex))
             {
-                this.txtCode.Text = bHex ? StrToHex(this.txtCode.Text) : HexToStr(this.txtCode.Text);
+                this.txtCode.Text = bHex ? KeySelect.StrToHex(this.txtCode.Text) : KeySelect.HexToStr(this.txtCode.Text);
             }
             this.m_IsHex = bHex;
         }
@@ -103,7 +102,7 @@ namespace Torbetor
             {
                 if (!this.m_IsHex)
                 {
-                    keySet.ControlCode = StrToHex(this.txtCode.Text);
+                    keySet.ControlCode = KeySelect.StrToHex(this.txtCode.Text);
                 }
 
                 // parity as in ProtocolDate.GetSerialCfg: 0 none, 2 even, 3 odd
@@ -135,21 +134,6 @@ namespace Torbetor
             {
                 this.txtCode.Text = learnWnd.m_LearnCode;
             }
-        }
-
-        private string StrToHex(string mStr)
-        {
-            return BitConverter.ToString(ProtocolDate.StrToHexByte(mStr)).Replace("-", " ");
-        }
-
-        private string HexToStr(string mHex)
-        {
-            byte[] bytes = ProtocolDate.HexToByte(mHex);
-            if (bytes == null)
-            {
-                return string.Empty;
-            }
-            return new string(Array.ConvertAll(bytes, b => (char)b));
         }
     }
 }

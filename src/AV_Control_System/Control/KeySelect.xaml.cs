@@ -31,7 +31,7 @@ namespace Torbetor
             m_KeyName = keyName;
             pCallBack = pParent;
         }
-        public string StrToHex(string mStr) 
+        public static string StrToHex(string mStr) 
         { 
              try 
              { 
@@ -48,7 +48,7 @@ namespace Torbetor
              return mStr; 
         } 
 
-        public string HexToStr(string mHex) 
+        public static string HexToStr(string mHex) 
         { 
             try 
             {
