@@ -6,6 +6,8 @@ namespace Torbetor
 {
     public partial class LearnFailedWnd : Window
     {
+        public String m_LearnCode { set; get; }
+
         public LearnFailedWnd()
         {
             InitializeComponent();
@@ -28,6 +30,7 @@ namespace Torbetor
             {
             }
             messageWnd.ShowDialog();
+            m_LearnCode = messageWnd.m_LearnCode;
         }
     }
 }

@@ -90,6 +90,7 @@ namespace Torbetor
 
                     LearnFailedWnd dialog = new LearnFailedWnd();
                     dialog.ShowDialog();
+                    ver.m_LearnCode = dialog.m_LearnCode;
                 }
                 catch ( Exception error )
                 {

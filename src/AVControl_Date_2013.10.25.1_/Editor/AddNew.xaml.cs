@@ -173,7 +173,7 @@ namespace Torbetor
                 if (e.AddedItems.Count > 0)
                 {
                     this.m_CurKeySet.DeviceType = e.AddedItems[0].ToString();
-                    if (this.comDevice.SelectedIndex > 1)
+                    if (this.comDevice.SelectedIndex >= 1)
                     {
                         this.comBrand.ItemsSource = App.m_Database.GetBrandNameCollection(this.m_CurKeySet.DeviceType, false, Torbetor.Common.ControlType.RS232);
                     }
