@@ -605,6 +605,7 @@ namespace Torbetor.Protocol
                         ksItem.ControlCode = dbKeySetItem.ControlCode;
                         ksItem.UpLoadInfo = dbKeySetItem.UpLoadInfo;
                         ksItem.UpLoadIP = dbKeySetItem.UpLoadIP;
+                        ksItem.IsHEX = dbKeySetItem.IsHEX;
                     }
                 }
                 keyDetail.SubKeySets.Add(ksItem);

@@ -81,7 +81,7 @@ namespace Torbetor
            {
                m_CurKeySet = new KeySetItem(keySetValue);
                chkIndex.IsChecked = true;
-               comProtocol.Text = keySetValue.CommProtal.ToString();
+               comProtocol.Text = (ControlType.RS232 == keySetValue.CommProtal) ? "RS-232" : keySetValue.CommProtal.ToString();
                comDevice.Text = keySetValue.DeviceType;
                comBrand.Text = keySetValue.BrandName;
                if (comModel.Items.Count > 2)

@@ -20,7 +20,7 @@ namespace Torbetor.ViewModel
         private ExtPanelItem _extPanel;
 
         /// <summary>
-        /// 主面板按键 1,2,4,6
+        /// 主面板按键 1,2,4,7
         /// </summary>
         public ObservableCollection<KeyItem> KeyCollections
         {
@@ -29,7 +29,7 @@ namespace Torbetor.ViewModel
         }
 
         /// <summary>
-        /// 主面板按键 3,5,7,8
+        /// 主面板按键 3,5,6,8
         /// </summary>
         public ObservableCollection<KeyItem> KeyCollections1
         {
@@ -38,7 +38,7 @@ namespace Torbetor.ViewModel
         }
 
         /// <summary>
-        /// 扩展面板按键 9,10,12,14
+        /// 扩展面板按键 9,10,12,15
         /// </summary>
         public ObservableCollection<KeyItem> ExtKeyCollections
         {
@@ -47,7 +47,7 @@ namespace Torbetor.ViewModel
         }
 
         /// <summary>
-        /// 扩展面板按键 11,13,15,16
+        /// 扩展面板按键 11,13,14,16
         /// </summary>
         public ObservableCollection<KeyItem> ExtKeyCollections1
         {
