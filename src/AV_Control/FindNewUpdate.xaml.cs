@@ -203,6 +203,8 @@ namespace Torbetor
         {
             m_bNeverNote = ckNote.IsChecked.Value;
             m_RWINI.IniWriteValue("note", "nevernote", Convert.ToInt32(m_bNeverNote).ToString());
+            DeleteAllDataInShared();
+            ParseNewDataBase();
             DownLoadUpdateFile();
         }
 
