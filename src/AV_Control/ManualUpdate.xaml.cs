@@ -104,6 +104,7 @@ namespace Torbetor
                     try
                     {
                         wc.DownloadFile(new Uri(m_strUpdateURL + "/dat/stand_db.sdf"), strStdDbName);
+                        m_RWINI.IniWriteValue("ver", "version", strVersion);
                         MessageBox.Show("Database update successful");
                     }
                     catch

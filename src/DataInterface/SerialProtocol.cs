@@ -473,7 +473,7 @@ namespace Torbetor.Protocol
                         }
                         Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                         {
-                            if (keyDetail.SubKeySets.Any())
+                            if (keyDetail.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(keyDetail))
                             {
                                 ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(keyDetail);
                             }
@@ -612,7 +612,7 @@ namespace Torbetor.Protocol
             }
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    if (keyDetail.SubKeySets.Any())
+                    if (keyDetail.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(keyDetail))
                     {
                         ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(keyDetail);
                     }
@@ -1159,7 +1159,7 @@ namespace Torbetor.Protocol
                                 tempCtrlCode.SubKeySets.Add(keySetItem);
                                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                                 {
-                                    if (tempCtrlCode.SubKeySets.Any())
+                                    if (tempCtrlCode.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(tempCtrlCode))
                                     {
                                         ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(tempCtrlCode);
                                     }
@@ -1555,7 +1555,7 @@ namespace Torbetor.Protocol
 
                                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                                 {
-                                    if (tempCtrlCode.SubKeySets.Any())
+                                    if (tempCtrlCode.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(tempCtrlCode))
                                     {
                                         ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(tempCtrlCode);
                                     }
@@ -1687,7 +1687,7 @@ namespace Torbetor.Protocol
                                     keyDetail.SubKeySets.Add(ksItem);
                                     Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                                     {
-                                        if (keyDetail.SubKeySets.Any())
+                                        if (keyDetail.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(keyDetail))
                                         {
                                             ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(keyDetail);
                                         }
@@ -1874,7 +1874,7 @@ namespace Torbetor.Protocol
                         }
                         Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                             {
-                                if (keyDetail.SubKeySets.Any())
+                                if (keyDetail.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(keyDetail))
                                 {
                                     ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(keyDetail);
                                 }
@@ -2149,8 +2149,8 @@ namespace Torbetor.Protocol
                 }
                 SendCurrentDateTime();
                 SendSchedules();
+                iRet = 123456;
             }
-            iRet = 123456;
             return iRet;
         }
 

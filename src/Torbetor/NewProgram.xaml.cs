@@ -27,7 +27,7 @@ namespace Torbetor
 
             ConstValue.g_newProgramWnd = this;
 
-            if ((Environment.OSVersion.Platform == PlatformID.Win32NT) && (Environment.OSVersion.Version.Major >= 6) && (Environment.OSVersion.Version.Minor >= 2))
+            if ((Environment.OSVersion.Platform == PlatformID.Win32NT) && (Environment.OSVersion.Version >= new Version(6, 2)))
             {
                 // Windows 8 or higher operating systems.
                 DoDataBinding();
@@ -88,49 +88,52 @@ namespace Torbetor
                     {
                         nDev = 1;
                     }
+                    string micro_file = System.Windows.Forms.Application.StartupPath + @"./dat/Torbetor.ksf";
+                    // Trim a copy: the session keeps the other keypad's key settings and backlights
+                    BinarySerialize.Serialize<TorbetorConfig>(ConstValue.CurrentLocator.Main.AppConfigs, micro_file);
+                    TorbetorConfig config = BinarySerialize.DeSerialize<TorbetorConfig>(micro_file);
                     // Trime key settings
-                    for (int i = 0; i < ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Count; i++)
+                    for (int i = 0; i < config.KeySets.CurKeySets.Count; i++)
                     {
                         for (int j = nDev; j <= nDev + 7; j++)
                         {
-                            if (ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets[i].KeyName == j)
+                            if (config.KeySets.CurKeySets[i].KeyName == j)
                             {
-                                ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.RemoveAt(i);
+                                config.KeySets.CurKeySets.RemoveAt(i);
                                 i--;
                                 break;
                             }
                         }
                     }
                     // Trime Backlight
-                    for (int i = 0; i < ConstValue.CurrentLocator.Main.AppConfigs.AllBtn.backLights.Count; i++)
+                    for (int i = 0; i < config.AllBtn.backLights.Count; i++)
                     {
                         for (int j = nDev; j <= nDev + 7; j++)
                         {
-                            if (ConstValue.CurrentLocator.Main.AppConfigs.AllBtn.backLights[i].blKeyName == j)
+                            if (config.AllBtn.backLights[i].blKeyName == j)
                             {
-                                ConstValue.CurrentLocator.Main.AppConfigs.AllBtn.backLights.RemoveAt(i);
+                                config.AllBtn.backLights.RemoveAt(i);
                                 i--;
                                 break;
                             }
                         }
                     }
-                    for (int i = 0; i < ConstValue.CurrentLocator.Main.AppConfigs.LightEX.backLightEXs.Count; i++)
+                    for (int i = 0; i < config.LightEX.backLightEXs.Count; i++)
                     {
                         for (int j = nDev; j <= nDev + 7; j++)
                         {
-                            if (ConstValue.CurrentLocator.Main.AppConfigs.LightEX.backLightEXs[i].blKeyName == j)
+                            if (config.LightEX.backLightEXs[i].blKeyName == j)
                             {
-                                ConstValue.CurrentLocator.Main.AppConfigs.LightEX.backLightEXs.RemoveAt(i);
+                                config.LightEX.backLightEXs.RemoveAt(i);
                                 i--;
                                 break;
                             }
                         }
                     }
 
-                    ConstValue.CurrentLocator.Main.AppConfigs.bIsMasterSaveLocal = ConstValue.CurrentLocator.Main.bIsMaster;
+                    config.bIsMasterSaveLocal = ConstValue.CurrentLocator.Main.bIsMaster;
 
-                    string micro_file = System.Windows.Forms.Application.StartupPath + @"./dat/Torbetor.ksf";
-                    BinarySerialize.Serialize<TorbetorConfig>(ConstValue.CurrentLocator.Main.AppConfigs, micro_file);
+                    BinarySerialize.Serialize<TorbetorConfig>(config, micro_file);
 
                     File.Copy(micro_file, sfd.FileName);
                     

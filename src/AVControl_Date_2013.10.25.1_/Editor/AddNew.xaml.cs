@@ -111,8 +111,6 @@ namespace Torbetor
             }
 
 
-            m_CurKeySet = keySet;
-
             if ((m_CurKeySet.SerialPortCfg.Trim() != "")&&( m_CurKeySet.CommProtal == Torbetor.Common.ControlType.RS232))
             {
                 string[] strConfig = new string[4];
@@ -645,6 +643,7 @@ namespace Torbetor
             };
             timer.Interval = new TimeSpan(2);
             timer.Start();
+            this.Closed += (o, evt) => timer.Stop();
         }
     }
 }

@@ -455,7 +455,8 @@ namespace Torbetor.Common
         {
             if (m_Serial.IsOpen)
             {
-                for (int i = 0; i < m_RetryTimes; i++)
+                int retryTimes = m_RetryTimes;
+                for (int i = 0; i < retryTimes; i++)
                 {
                     if (m_LoopModel)
                     {
@@ -486,7 +487,7 @@ namespace Torbetor.Common
                         }
                         catch (TimeoutException)
                         {
-                            m_RetryTimes--;
+                            retryTimes--;
                         }
                         catch (ArgumentNullException ane)
                         {

@@ -25,7 +25,7 @@ namespace Torbetor
         private void WriteCallback(object obj)
         {
             int iErrCode = 0;
-            // WriteToDevice2 returns 123456 also when it could not open the port, so check the port first
+            // check the port first
             if (SerialProtocol.IsSerialPortOk)
             {
                 try

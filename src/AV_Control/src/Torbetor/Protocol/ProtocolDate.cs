@@ -662,7 +662,7 @@ namespace Torbetor.Protocol
                 if (ctrlAry == null) ctrlAry = new byte[0];
                 Date[i * 64 + 8] = (byte)Math.Min(40, ctrlAry.Length);
                 Date[i * 64 + 9] = Date[i * 64 + 8];
-                ctrlAry.CopyTo(Date, i * 64 + 10);
+                Array.Copy(ctrlAry, 0, Date, i * 64 + 10, Math.Min(40, ctrlAry.Length));
                 Date[i * 64 + 10 + Math.Min(40, ctrlAry.Length)] = 0xFE;
                 Date[i * 64 + 10 + Math.Min(40, ctrlAry.Length) + 1] = 0x1F;
 
