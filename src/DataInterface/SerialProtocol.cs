@@ -434,12 +434,15 @@ namespace Torbetor.Protocol
                                             iBuad = 38400;
                                             break;
                                         case 6:
+                                            iBuad = 57600;
+                                            break;
+                                        case 7:
                                             iBuad = 115200;
                                             break;
                                         default:
                                             continue;
                                     }
-                                    ksItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[2], (1 == rsCode[3] ? 0 : 1), (0 == rsCode[1] ? 8 : 7));
+                                    ksItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
                                     ksItem.CommProtal = ControlType.RS232;
                                     byte[] bytetemp = new byte[40];
                                     Buffer.BlockCopy(rsCode, 10, bytetemp, 0, 40);
@@ -574,12 +577,15 @@ namespace Torbetor.Protocol
                                 iBuad = 38400;
                                 break;
                             case 6:
+                                iBuad = 57600;
+                                break;
+                            case 7:
                                 iBuad = 115200;
                                 break;
                             default:
                                 continue;
                         }
-                        ksItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[2], (1 == rsCode[3]? 0: 1), (0 == rsCode[1] ? 8: 7));
+                        ksItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
                         ksItem.CommProtal = ControlType.RS232;
                         byte[] bytetemp = new byte[40];
                         Buffer.BlockCopy(rsCode, 10, bytetemp, 0, 40);
@@ -867,12 +873,15 @@ namespace Torbetor.Protocol
                                             iBuad = 38400;
                                             break;
                                         case 6:
+                                            iBuad = 57600;
+                                            break;
+                                        case 7:
                                             iBuad = 115200;
                                             break;
                                         default:
                                             continue;
                                     }
-                                    keyItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[3], (1 == rsCode[4] ? 0 : 1), (0 == rsCode[2] ? 8 : 7));
+                                    keyItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
                                     keyItem.CommProtal = ControlType.RS232;
                                     byte[] bytetemp = new byte[40];
                                     Buffer.BlockCopy(rsCode, 10, bytetemp, 0, 40);
