@@ -9,7 +9,7 @@ namespace Torbetor.Common
     {
         SerialPort m_Serial;
         bool disposed;
-        public  bool m_LoopModel;
+        public  bool m_LoopMode;
         private void Dispose(bool disposing)
         {
             if (!this.disposed)
@@ -58,7 +58,7 @@ namespace Torbetor.Common
         }
 
         /// <summary>
-        ///  true = Use WriteLine and ReadDate(读取字符串)
+        ///  true = Use WriteLine and ReadData(读取字符串)
         ///  false =  Use Write and ReadLine 读取17个BYTE 
         /// </summary>
         public bool IsReadMode { get; set; }///if true return mean 需要接收
@@ -96,19 +96,19 @@ namespace Torbetor.Common
         /// 發送BYTE數組數據(二進制)
         /// </summary>
         /// <param name="data"></param>
-        ///<param name="commet"></param>
+        ///<param name="comment"></param>
         /// <returns></returns>
-        public bool SendBinaryData(byte[] data, string commet)
+        public bool SendBinaryData(byte[] data, string comment)
         {
             if (m_Serial.IsOpen)
             {
                 for (int i = 0; i < 1; i++)
                 {
-                    if (m_LoopModel)
+                    if (m_LoopMode)
                     {
-                        m_Serial.WriteLine("\n" + commet);
+                        m_Serial.WriteLine("\n" + comment);
                         m_Serial.WriteLine(BitConverter.ToString(data).Replace("-", " "));
-                        if (ReadStringDate().Contains("ok"))
+                        if (ReadStringData().Contains("ok"))
                         {
                             return true;
                         }
@@ -121,7 +121,7 @@ namespace Torbetor.Common
                             #region 用ReadAll 接收
                            
                             Thread.Sleep(100); //此方法需要設備定時返回數據
-                            byte[] aReceiveData = ReadDate().ToArray();
+                            byte[] aReceiveData = ReadData().ToArray();
                             if (aReceiveData.Length == data.Length) { return true; }
                             else if (aReceiveData.Length != 0) return false;
                             
@@ -195,7 +195,7 @@ namespace Torbetor.Common
         {
             if (!m_Serial.IsOpen)
             {
-                if (m_LoopModel)
+                if (m_LoopMode)
                 {
                     m_Serial.ReadTimeout = 0;
                     m_Serial.PortName = "COM1";
@@ -260,7 +260,7 @@ namespace Torbetor.Common
             s = s.Replace(" ", "");
             byte[] buffer = new byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
 
@@ -271,27 +271,27 @@ namespace Torbetor.Common
         /// 接收二進制
         /// </summary>
         /// <returns></returns>
-        public MemoryStream ReadDate(int emuType = 0)
+        public MemoryStream ReadData(int emuType = 0)
         {
             if (m_Serial.IsOpen == false)
             {
                 return null;
             }
-            MemoryStream temp;
-            if (m_LoopModel)
+            MemoryStream receiveStream;
+            if (m_LoopMode)
             {
                 /// if the file is or the data resource is a serial port, the data resuorce should be convert to 16 hex unit data to byte array.
                 /// and all of the delimeters the data resourc should be added ' ' and the keyword "\n"
                 /// like this,   "AA 03 00 18 01 01 01 FE 1F     , AA 03 00 18 01 01 01 FE 1F    
                 using (MemoryStream memory = new MemoryStream(HexStringToByteArray("AA 23 03 2E 00 01 01 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 69 00 16 00 40 19 01 00 A0 8C 41 00 04 00 00 E2 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 D0 34 80 11 D0 34 80 11 D0 34 80 11 D0 34 80 11 A8 11 80 11 A8 11 80 11 D0 34 80 11 D0 34 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 A8 11 80 11 D0 34 80 11 D0 34 80 11 D0 34 80 11 D0 34 80 11 D0 34 80 11 D0 34 80 11 D0 34 80 11 D0 34 80 11 A8 11 FF FF 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 20 20")))
                 {
-                    temp = memory;
+                    receiveStream = memory;
                 }
 
             }
             else
             {
-                using (MemoryStream m_Buffer= new MemoryStream())
+                using (MemoryStream buffer= new MemoryStream())
                 {
                     int b = 0;
                     int nCount = 0;
@@ -303,7 +303,7 @@ namespace Torbetor.Common
                             if (b != -1)
                             {
                                 nCount++;
-                                m_Buffer.WriteByte((byte)b);
+                                buffer.WriteByte((byte)b);
                             }
                         }
                         catch (ArgumentNullException ane)
@@ -327,13 +327,13 @@ namespace Torbetor.Common
                             b = -1;
                         }
                     } while (b != -1);
-                    temp = m_Buffer;
+                    receiveStream = buffer;
                  }
             }
 
            
 
-            return temp;
+            return receiveStream;
         }
         #endregion
 
@@ -341,25 +341,25 @@ namespace Torbetor.Common
         /// <summary>
         /// 讀取串口字符串
         /// </summary>
-        public String ReadStringDate()
+        public String ReadStringData()
         {
             if (m_Serial.IsOpen )
             {
-                if (m_LoopModel)
+                if (m_LoopMode)
                 {
                     Thread.Sleep(100);
                     return "ok";
                 }
                 else
                 {
-                    string m_Buffer = String.Empty;
+                    string strBuffer = String.Empty;
                     for (int i = 0; i < m_RetryTimes; i++)
                     {
                         /// if the user whant to avoid Sending continuty
                         /// the serialcomm will try m_RetryTimes times to receive data from serialport .
                         try
                         {
-                            m_Buffer = m_Serial.ReadExisting();
+                            strBuffer = m_Serial.ReadExisting();
                         }
                         catch (ArgumentNullException ane)
                         {
@@ -377,7 +377,7 @@ namespace Torbetor.Common
                         {
                         }
                         
-                        if (m_Buffer.Length > 0)
+                        if (strBuffer.Length > 0)
                         {
                             // if get data is not empty, respons the receive result to sender model.
                             break;
@@ -387,7 +387,7 @@ namespace Torbetor.Common
                             Thread.Sleep(100);
                         }
                     }
-                    return m_Buffer;
+                    return strBuffer;
                  }
             }
             return String.Empty;
@@ -399,7 +399,7 @@ namespace Torbetor.Common
         /// <summary>
         /// 只發送資料
         /// </summary>
-        public bool SendDataValue(byte[] data, string commet)
+        public bool SendDataValue(byte[] data, string comment)
         {
             if (m_Serial.IsOpen == false)
             {
@@ -409,9 +409,9 @@ namespace Torbetor.Common
             {
                 if (m_Serial.IsOpen)
                 {
-                    if (m_LoopModel)
+                    if (m_LoopMode)
                     {
-                        m_Serial.WriteLine("\n" + commet);
+                        m_Serial.WriteLine("\n" + comment);
                         m_Serial.WriteLine(BitConverter.ToString(data).Replace("-", " "));
                         return true;
                     }
@@ -451,18 +451,18 @@ namespace Torbetor.Common
         /// <param name="bCheck"></param>
         /// <param name="bSleep"></param>
         /// <returns></returns>
-        public bool SendData(byte[] data, string commet, bool bCheck=true, bool bSleep=false)
+        public bool SendData(byte[] data, string comment, bool bCheck=true, bool bSleep=false)
         {
             if (m_Serial.IsOpen)
             {
                 int retryTimes = m_RetryTimes;
                 for (int i = 0; i < retryTimes; i++)
                 {
-                    if (m_LoopModel)
+                    if (m_LoopMode)
                     {
-                        m_Serial.WriteLine("\n" + commet);
+                        m_Serial.WriteLine("\n" + comment);
                         m_Serial.WriteLine(BitConverter.ToString(data).Replace("-", " "));
-                        if (ReadStringDate().Contains("ok"))
+                        if (ReadStringData().Contains("ok"))
                         {
                             return true;
                         }
@@ -478,7 +478,7 @@ namespace Torbetor.Common
                                 return true;
                             if (bSleep || !IsReadMode)
                                 Thread.Sleep(m_DelayTimes);
-                            if (ReadStringDate().Contains("ok"))
+                            if (ReadStringData().Contains("ok"))
                             {
                                 if (bSleep || !IsReadMode)
                                     Thread.Sleep(1000);

@@ -326,7 +326,7 @@ namespace Torbetor.Protocol
                     try
                     {
                         m_Serial.SendData(src, "Read Key " + iKey + " RS232 Code", false, false);
-                        buffer2 = m_Serial.ReadDate(0).ToArray();
+                        buffer2 = m_Serial.ReadData(0).ToArray();
                         if (buffer2.Length >= 521)
                         {
                             break;
@@ -648,7 +648,7 @@ namespace Torbetor.Protocol
                     try
                     {
                         m_Serial.SendData(src, "Read Key All RS232 Code", false, false);
-                        buffer2 = m_Serial.ReadDate(0).ToArray();
+                        buffer2 = m_Serial.ReadData(0).ToArray();
                         if (buffer2.Length >= 3081)
                         {
                             break;
@@ -702,7 +702,7 @@ namespace Torbetor.Protocol
                         return null;
                     }
 
-                    buffer2 = m_Serial.ReadDate(0).ToArray();
+                    buffer2 = m_Serial.ReadData(0).ToArray();
                     if (521 == buffer2.Length)
                     {
                         break;
@@ -804,7 +804,7 @@ namespace Torbetor.Protocol
                 {
                     m_Serial.SendData(src, "Read Alarm Key RS232 Code", false, false);
 
-                    buffer2 = m_Serial.ReadDate(0).ToArray();
+                    buffer2 = m_Serial.ReadData(0).ToArray();
                     if (buffer2.Length >= 1545)//receive floating-frome data
                     {
                         break;
@@ -928,7 +928,7 @@ namespace Torbetor.Protocol
                     return;
                 }
 
-                preCodes = m_Serial.ReadDate(0).ToArray();
+                preCodes = m_Serial.ReadData(0).ToArray();
                 if (preCodes.Length >= 2057)
                 {
                     break;
@@ -1106,7 +1106,7 @@ namespace Torbetor.Protocol
                         return;
                     }
 
-                    preCodes = m_Serial.ReadDate(0).ToArray();
+                    preCodes = m_Serial.ReadData(0).ToArray();
                     if (preCodes.Length >= 521)
                     {
                         break;
@@ -1198,7 +1198,7 @@ namespace Torbetor.Protocol
                         return;
                     }
 
-                    preCodes = m_Serial.ReadDate(0).ToArray();
+                    preCodes = m_Serial.ReadData(0).ToArray();
                     if (preCodes.Length >= 521)
                     {
                         break;
@@ -1242,7 +1242,7 @@ namespace Torbetor.Protocol
                         return;
                     }
 
-                    preCodes = m_Serial.ReadDate(0).ToArray();
+                    preCodes = m_Serial.ReadData(0).ToArray();
                     if (preCodes.Length >= 521)
                     {
                         break;
@@ -1285,7 +1285,7 @@ namespace Torbetor.Protocol
                         return;
                     }
 
-                    preCodes = m_Serial.ReadDate(0).ToArray();
+                    preCodes = m_Serial.ReadData(0).ToArray();
                     if (preCodes.Length >= 521)
                     {
                         break;
@@ -1329,7 +1329,7 @@ namespace Torbetor.Protocol
                         return;
                     }
 
-                    preCodes = m_Serial.ReadDate(0).ToArray();
+                    preCodes = m_Serial.ReadData(0).ToArray();
                     if (preCodes.Length >= 521)
                     {
                         break;
@@ -1381,7 +1381,7 @@ namespace Torbetor.Protocol
                         return string.Empty;
                     }
 
-                    preCodes = m_Serial.ReadDate(0).ToArray();
+                    preCodes = m_Serial.ReadData(0).ToArray();
                     if (preCodes.Length >= 521)
                     {
                         break;
@@ -1439,7 +1439,7 @@ namespace Torbetor.Protocol
                         return;
                     }
 
-                    preCodes = m_Serial.ReadDate(0).ToArray();
+                    preCodes = m_Serial.ReadData(0).ToArray();
                     if (preCodes.Length >= 521)
                     {
                         break;
@@ -1726,7 +1726,7 @@ namespace Torbetor.Protocol
                 {
                     m_Serial.SendData(src, "Read Alarm Key DC12V Code", false, false);
 
-                    buffer2 = m_Serial.ReadDate(0).ToArray();
+                    buffer2 = m_Serial.ReadData(0).ToArray();
                     if (buffer2.Length >= 521)
                     {
                         break;
@@ -1773,7 +1773,7 @@ namespace Torbetor.Protocol
                     {
                         continue;
                     }
-                    preCodes = m_Serial.ReadDate(0).ToArray();
+                    preCodes = m_Serial.ReadData(0).ToArray();
                     if (preCodes.Length >= 1545)
                     {
                         break;
@@ -1913,7 +1913,7 @@ namespace Torbetor.Protocol
                 {
                     if (true == m_Serial.SendDataValue(LearnIrcodes, "Send Learm IR Cmd"))
                     {
-                        buffer = m_Serial.ReadDate(0).ToArray();
+                        buffer = m_Serial.ReadData(0).ToArray();
                         if (buffer.Length == LearnIrcodes.Length)
                         {
                             bool bIsCorrect = true;
@@ -1938,10 +1938,10 @@ namespace Torbetor.Protocol
                     }
                 }
 
-                string strErrorCode = m_Serial.ReadStringDate();
+                string strErrorCode = m_Serial.ReadStringData();
                 while (strErrorCode.Length <= 0)
                 {
-                    strErrorCode = m_Serial.ReadStringDate();
+                    strErrorCode = m_Serial.ReadStringData();
                 }
                 if (false == strErrorCode.Contains("ok"))
                 {
@@ -1953,7 +1953,7 @@ namespace Torbetor.Protocol
                 {
                     m_Serial.SendData(IrcodeBuffer, "Read Learn IR Code", false, false);
 
-                    buffer = m_Serial.ReadDate(0).ToArray();
+                    buffer = m_Serial.ReadData(0).ToArray();
                     if (buffer.Length >= 521)
                     {
                         break;
