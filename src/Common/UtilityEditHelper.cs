@@ -77,12 +77,12 @@ namespace Torbetor.Common
 
        protected override void HashCore(byte[] array, int ibStart, int cbSize)
        {
-           uint i = array[ibStart];
+           uint xorResult = array[ibStart];
            for (int j = (ibStart + 1); j < (cbSize + ibStart); j++)
            {
-               i = (i ^ array[j]);
+               xorResult = (xorResult ^ array[j]);
            }
-           this.xorValue = i;
+           this.xorValue = xorResult;
        }
 
         /// <summary> 
@@ -107,13 +107,13 @@ namespace Torbetor.Common
        }
 
         // This is the only thing that the user will need to use. 
-       public static byte[] ComputerChkSum(byte[] array, int ibStart, int cbSize)
+       public static byte[] ComputeChkSum(byte[] array, int ibStart, int cbSize)
        {
-           using (var uart = new XORChksum())
+           using (var chksum = new XORChksum())
            {
-                uart.HashCore(array, ibStart, cbSize);
+                chksum.HashCore(array, ibStart, cbSize);
                 var byt = new byte[4];
-                uart.HashFinal().CopyTo(byt, 0);
+                chksum.HashFinal().CopyTo(byt, 0);
                 return byt;
            }
        }
@@ -184,7 +184,7 @@ namespace Torbetor.Common
        {   
             while ( (cbSize=cbSize-1)>=0)  
             {  
-                crcValue = (UInt32)(CRC16Table[((int)crcValue ^ array[ibStart++]) & 0xff] ^ (crcValue >> 8));
+                crcValue = CRC16Table[((int)crcValue ^ array[ibStart++]) & 0xff] ^ (crcValue >> 8);
             }  
         }  
   

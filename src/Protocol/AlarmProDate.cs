@@ -29,18 +29,18 @@ namespace Torbetor.Protocol
         /// </summary>
         public static byte[] GetAlarmRS232Code(ObservableCollection<KeySetItem> keySetItems)
         {
-            byte[] date = new byte[3 * 512];
+            byte[] data = new byte[3 * 512];
             for (int i = 0; i < Math.Min(24, keySetItems.Count); i++)
             {
                 //same record as a key RS232 code, but [53] is the shared flag and [54..57] the id
-                byte[] record = new ProtocolDate(1, TransmitMode.Sequential, new ObservableCollection<KeySetItem> { keySetItems[i] }).Date;
+                byte[] record = new ProtocolDate(1, TransmitMode.Sequential, new ObservableCollection<KeySetItem> { keySetItems[i] }).Data;
                 record[53] = Convert.ToByte(keySetItems[i].IsShared);
                 BitConverter.GetBytes(keySetItems[i].Id).CopyTo(record, 54);
                 record[58] = 0x00;
-                Array.Copy(record, 0, date, i * 64, 64);
+                Array.Copy(record, 0, data, i * 64, 64);
             }
 
-            ProtocolDate proDate = new ProtocolDate(new MemoryStream(date), ControlType.RS232, 0);
+            ProtocolDate proDate = new ProtocolDate(new MemoryStream(data), ControlType.RS232, 0);
             proDate.Address = new byte[] { 0x03, 0xF4, 0x00 };
             return proDate.GetValue();
         }
@@ -52,17 +52,17 @@ namespace Torbetor.Protocol
         /// </summary>
         public static byte[] GetAlarmProDate(List<AlarmDate> alarmIR, List<AlarmDate> alarmRS232, List<AlarmDate> alarmDV12, List<string> funcIds, List<ControlType> controlTypes)
         {
-            byte[] date = new byte[4 * 512];
-            SetAlarms(date, 0, alarmIR, ControlType.IR, funcIds, controlTypes);
-            SetAlarms(date, 512, alarmRS232, ControlType.RS232, funcIds, controlTypes);
-            SetAlarms(date, 512 * 3, alarmDV12, ControlType.DC12V, funcIds, controlTypes);
+            byte[] data = new byte[4 * 512];
+            SetAlarms(data, 0, alarmIR, ControlType.IR, funcIds, controlTypes);
+            SetAlarms(data, 512, alarmRS232, ControlType.RS232, funcIds, controlTypes);
+            SetAlarms(data, 512 * 3, alarmDV12, ControlType.DC12V, funcIds, controlTypes);
 
-            ProtocolDate proDate = new ProtocolDate(new MemoryStream(date), ControlType.Unknown, 0);
+            ProtocolDate proDate = new ProtocolDate(new MemoryStream(data), ControlType.Unknown, 0);
             proDate.Address = new byte[] { 0x04, 0x10, 0x00 };
             return proDate.GetValue();
         }
 
-        private static void SetAlarms(byte[] date, int offset, List<AlarmDate> alarms, ControlType type, List<string> funcIds, List<ControlType> controlTypes)
+        private static void SetAlarms(byte[] data, int offset, List<AlarmDate> alarms, ControlType type, List<string> funcIds, List<ControlType> controlTypes)
         {
             List<string> ids = funcIds.Where((v, i) => controlTypes[i] == type).ToList();
             int[] counts = new int[ids.Count];
@@ -72,13 +72,13 @@ namespace Torbetor.Protocol
                 if (slot < 0 || counts[slot] >= 7) continue;
 
                 int pos = offset + 21 * slot + 3 * counts[slot]++;
-                date[pos] = Convert.ToByte(alarm.Hour.ToString(), 16);    //BCD
+                data[pos] = Convert.ToByte(alarm.Hour.ToString(), 16);    //BCD
                 if (type == ControlType.DC12V)
                 {
-                    date[pos] |= (byte)(alarm.IsStartVoltage ? 0x80 : 0x40);
+                    data[pos] |= (byte)(alarm.IsStartVoltage ? 0x80 : 0x40);
                 }
-                date[pos + 1] = Convert.ToByte(alarm.Minute.ToString(), 16);
-                date[pos + 2] = alarm.Days;
+                data[pos + 1] = Convert.ToByte(alarm.Minute.ToString(), 16);
+                data[pos + 2] = alarm.Days;
             }
         }
     }

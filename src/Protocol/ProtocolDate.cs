@@ -20,7 +20,7 @@ namespace Torbetor.Protocol
         public byte[] Address;
         public byte Length;
         public byte Length2;
-        public byte[] Date;
+        public byte[] Data;
         public byte CalcCode;
         public byte CalcCode2;
         public byte EndFlag;
@@ -211,13 +211,13 @@ namespace Torbetor.Protocol
             Address[1] = addr[1];
             Address[0] = addr[2];
 
-            Date = new byte[512];
-            for (int i = 0; i < Date.Length; i++)
+            Data = new byte[512];
+            for (int i = 0; i < Data.Length; i++)
             {
-                Date[i] = 0xFF;
+                Data[i] = 0xFF;
             }
 
-            Array.Copy(prjCtrlCode, 0, Date, 0, 8);
+            Array.Copy(prjCtrlCode, 0, Data, 0, 8);
             Length = 0x01;
             Length2 = Length;
             CalcCode = 0x0;
@@ -237,15 +237,15 @@ namespace Torbetor.Protocol
             Address[1] = addr[1];
             Address[0] = addr[2];
 
-            Date = new byte[512];
-            for (int i = 0; i < Date.Length; i++)
+            Data = new byte[512];
+            for (int i = 0; i < Data.Length; i++)
             {
-                Date[i] = 0xFF;
+                Data[i] = 0xFF;
             }
 
             byte[] curBlAry = new byte[8];
             byte[] setBlAry = new byte[128];
-            byte[] curKySetAry = new byte[8];
+            byte[] blStateTimeAry = new byte[8];
 
             int iKeyCurrent = 0;
             if (!ConstValue.CurrentLocator.Main.bIsMaster) iKeyCurrent = 8;
@@ -296,18 +296,18 @@ namespace Torbetor.Protocol
             }
             for (int i = 1; i <= 8; i++)
             {
-                curKySetAry[i - 1] = 0;
+                blStateTimeAry[i - 1] = 0;
                 var result8KeyBk = from v in ConstValue.CurrentLocator.Main.AppConfigs.LightEX.backLightEXs
                                    where v.blKeyName == i + iKeyCurrent
                                    select v;
                 if (result8KeyBk.Any())
                 {
-                    curKySetAry[i - 1] = (byte)result8KeyBk.First().nStateTime;
+                    blStateTimeAry[i - 1] = (byte)result8KeyBk.First().nStateTime;
                 }
             }
 
             //设置继电器
-            byte[] ketSetAry = new byte[40];
+            byte[] relaySetAry = new byte[40];
             for (int i = 1; i <= 8; i++)
             {
                 byte[] btAry = new byte[5];
@@ -316,10 +316,10 @@ namespace Torbetor.Protocol
                                     select v;
                 if (result8KeySet.Any())
                 {
-                    var result8KeyIrComm = from v in result8KeySet.First().SubKeySets
-                                           where v.CommProtal == 0 && v.IsUsed == true && v.DeviceType == "relay link"
+                    var result8KeyRelay = from v in result8KeySet.First().SubKeySets
+                                          where v.CommProtal == ControlType.RS232 && v.IsUsed == true && v.DeviceType == "relay link"
                                            select v;
-                    if (result8KeyIrComm.Any())
+                    if (result8KeyRelay.Any())
                     {
                         switch (i + iKeyCurrent)
                         {
@@ -356,7 +356,7 @@ namespace Torbetor.Protocol
                                 btAry[0] = 0xD8;
                                 break;
                         }
-                        foreach (var v in result8KeyIrComm)
+                        foreach (var v in result8KeyRelay)
                         {
                             if (v.FunctionType == "relay1_on")
                                 btAry[1] = 0x01;
@@ -393,15 +393,15 @@ namespace Torbetor.Protocol
                         }
                     }
                 }
-                Array.Copy(btAry, 0, ketSetAry, (i - 1) * 5, 5);
+                Array.Copy(btAry, 0, relaySetAry, (i - 1) * 5, 5);
             }
 
-            Array.Copy(prjCtrlCode, 0, Date, 0, 8);//Project control code 工程控制码
-            Array.Copy(modeSendCode, 0, Date, 10, 8);//Mode send code 开关机控制码
-            Array.Copy(curBlAry, 0, Date, 20, 8);//当前背光
-            Array.Copy(setBlAry, 0, Date, 30, 80);//设置背光
-            Array.Copy(curKySetAry, 0, Date, 30 + 80, 8);//背光状态时间
-            Array.Copy(ketSetAry, 0, Date, 120, 40);//设置继电器
+            Array.Copy(prjCtrlCode, 0, Data, 0, 8);//Project control code 工程控制码
+            Array.Copy(modeSendCode, 0, Data, 10, 8);//Mode send code 开关机控制码
+            Array.Copy(curBlAry, 0, Data, 20, 8);//当前背光
+            Array.Copy(setBlAry, 0, Data, 30, 80);//设置背光
+            Array.Copy(blStateTimeAry, 0, Data, 30 + 80, 8);//背光状态时间
+            Array.Copy(relaySetAry, 0, Data, 120, 40);//设置继电器
 
             Length = 0x01;
             Length2 = Length;
@@ -421,23 +421,21 @@ namespace Torbetor.Protocol
             Address[1] = addr[1];
             Address[0] = addr[2];
 
-            Date = new byte[512];
-            for (int i = 0; i < Date.Length; i++)
+            Data = new byte[512];
+            for (int i = 0; i < Data.Length; i++)
             {
-                Date[i] = 0xFF;
+                Data[i] = 0xFF;
             }
 
             if (bIsMaster)
             {   
-                var modeAry = new byte[8];
-                string masterString = "master" + "\n\r";
-                Array.Copy(Encoding.ASCII.GetBytes(masterString), 0, Date, 0, 8);
+                string modeString = "master" + "\n\r";
+                Array.Copy(Encoding.ASCII.GetBytes(modeString), 0, Data, 0, 8);
             }
             else
             {
-                var modeAry = new byte[7];
-                string masterString = "slave" + "\n\r";
-                Array.Copy(Encoding.ASCII.GetBytes(masterString), 0, Date, 0, 7);
+                string modeString = "slave" + "\n\r";
+                Array.Copy(Encoding.ASCII.GetBytes(modeString), 0, Data, 0, 7);
             }
             Length = 0x01;
             Length2 = Length;
@@ -449,10 +447,10 @@ namespace Torbetor.Protocol
 
 
 
-        private const int Base_Decvice_Status_Add = 0x0003F200;
+        private const int Base_Device_Status_Add = 0x0003F200;
         public static byte[] GetAddress()
         {
-            return BitConverter.GetBytes(Base_Decvice_Status_Add);
+            return BitConverter.GetBytes(Base_Device_Status_Add);
         }
 
 
@@ -464,24 +462,24 @@ namespace Torbetor.Protocol
             Address[2] = 0x00;
             Address[1] = 0x18;
             Address[0] = 0x04;
-            Date = new byte[512];
-            for (int i = 0; i < Date.Length; i++)
+            Data = new byte[512];
+            for (int i = 0; i < Data.Length; i++)
             {
-                Date[i] = 0xFF;
+                Data[i] = 0xFF;
             }
-            Date[0] = Convert.ToByte((((byte)(dtNow.Year - 2000)) & 0xFF).ToString(), 16);
-            Date[1] = Convert.ToByte((((byte)dtNow.Month) & 0xFF).ToString(), 16);
-            Date[2] = Convert.ToByte((((byte)dtNow.Day) & 0xFF).ToString(), 16);
-            Date[3] = Convert.ToByte((((byte)dtNow.Hour) & 0xFF).ToString(), 16);
-            Date[4] = Convert.ToByte((((byte)dtNow.Minute) & 0xFF).ToString(), 16);
-            Date[5] = Convert.ToByte((((byte)dtNow.Second) & 0xFF).ToString(), 16);
-            if ((int)dtNow.DayOfWeek == 0)
+            Data[0] = Convert.ToByte((((byte)(dtNow.Year - 2000)) & 0xFF).ToString(), 16);
+            Data[1] = Convert.ToByte((((byte)dtNow.Month) & 0xFF).ToString(), 16);
+            Data[2] = Convert.ToByte((((byte)dtNow.Day) & 0xFF).ToString(), 16);
+            Data[3] = Convert.ToByte((((byte)dtNow.Hour) & 0xFF).ToString(), 16);
+            Data[4] = Convert.ToByte((((byte)dtNow.Minute) & 0xFF).ToString(), 16);
+            Data[5] = Convert.ToByte((((byte)dtNow.Second) & 0xFF).ToString(), 16);
+            if (dtNow.DayOfWeek == DayOfWeek.Sunday)
             {
-                Date[6] = 0x07;
+                Data[6] = 0x07;
             }
             else
             {
-                Date[6] = Convert.ToByte((((byte)dtNow.DayOfWeek) & 0xFF).ToString(), 16);
+                Data[6] = Convert.ToByte((((byte)dtNow.DayOfWeek) & 0xFF).ToString(), 16);
             }
             Length = 0x01;
             Length2 = Length;
@@ -492,7 +490,7 @@ namespace Torbetor.Protocol
         }
 
         #region 发送红外数据格式
-        public ProtocolDate(int KeyName, int iIndex, TransmitMode model, KeySetItem keyInfo, bool bIsAlarmData = false)
+        public ProtocolDate(int KeyName, int iIndex, TransmitMode mode, KeySetItem keyInfo, bool bIsAlarmData = false)
         {
             StartFlag = 0xBB;
             Cmd = 0x30;
@@ -503,52 +501,52 @@ namespace Torbetor.Protocol
             Address[1] = addr[1];
             Address[0] = addr[2];
 
-            Date = new byte[512];
-            for (int i = 0; i < Date.Length; i++)
+            Data = new byte[512];
+            for (int i = 0; i < Data.Length; i++)
             {
-                Date[i] = 0xFF;
+                Data[i] = 0xFF;
             }
 
             if (keyInfo != null)
             {
-                if (model == TransmitMode.Simultaneous)
+                if (mode == TransmitMode.Simultaneous)
                 {
-                    Date[0] = 0x01;
-                    Date[1] = 0x00;
-                    Date[2] = Convert.ToByte(Math.Min(60, keyInfo.DelayTime));
-                    Date[3] = 0x00;
-                    Date[10] = 0x01;
+                    Data[0] = 0x01;
+                    Data[1] = 0x00;
+                    Data[2] = Convert.ToByte(Math.Min(60, keyInfo.DelayTime));
+                    Data[3] = 0x00;
+                    Data[10] = 0x01;
                 }
-                else if (model==TransmitMode.Sequential)
+                else if (mode ==TransmitMode.Sequential)
                 {
-                    Date[0] = 0x01;
-                    Date[1] = 0x00;
-                    Date[2] = 0x00;
-                    Date[3] = 0x00;
-                    Date[10] = 0x00;
+                    Data[0] = 0x01;
+                    Data[1] = 0x00;
+                    Data[2] = 0x00;
+                    Data[3] = 0x00;
+                    Data[10] = 0x00;
                 }
-                else if (model == TransmitMode.Teaching)
+                else if (mode == TransmitMode.Teaching)
                 {
-                    Date[0] = 0xFE;
-                    Date[1] = 0x00;
-                    Date[2] = 0x00;
-                    Date[3] = 0x00;
-                    Date[10] = 0x02;
+                    Data[0] = 0xFE;
+                    Data[1] = 0x00;
+                    Data[2] = 0x00;
+                    Data[3] = 0x00;
+                    Data[10] = 0x02;
                 }
                 else
                 {
-                    Date[0] = 0x01;
-                    Date[1] = 0x00;
-                    Date[2] = 0x00;
-                    Date[3] = 0x00;
-                    Date[10] = 0x01;
+                    Data[0] = 0x01;
+                    Data[1] = 0x00;
+                    Data[2] = 0x00;
+                    Data[3] = 0x00;
+                    Data[10] = 0x01;
                 }
-                Date[4] = Convert.ToByte(keyInfo.IsUserDefined);
-                Date[5] = Convert.ToByte(keyInfo.IsShared);
-                BitConverter.GetBytes(keyInfo.Id).CopyTo(Date, 6);
+                Data[4] = Convert.ToByte(keyInfo.IsUserDefined);
+                Data[5] = Convert.ToByte(keyInfo.IsShared);
+                BitConverter.GetBytes(keyInfo.Id).CopyTo(Data, 6);
                 byte[] ircode = HexStringToByteArray(keyInfo.ControlCode);
                 if (ircode != null && ircode.Length >= 16)
-                    Array.Copy(ircode, 16, Date, 16, Math.Min(ircode.Length - 16, 512 - 16));
+                    Array.Copy(ircode, 16, Data, 16, Math.Min(ircode.Length - 16, 512 - 16));
             }
 
             Length = 0x01;
@@ -595,8 +593,8 @@ namespace Torbetor.Protocol
                     Address[0] = addr[2];
                 }
             }
-            Date = ms.ToArray();
-            Length = Convert.ToByte(Date.Length / 512);
+            Data = ms.ToArray();
+            Length = Convert.ToByte(Data.Length / 512);
             Length2 = Length;
             CalcCode = 0x0;
             CalcCode2 = CalcCode;
@@ -604,7 +602,7 @@ namespace Torbetor.Protocol
             EndFlag2 = 0x1F;
         }
 
-        public ProtocolDate(int KeyName, TransmitMode model, ObservableCollection<KeySetItem> keyInfo)
+        public ProtocolDate(int KeyName, TransmitMode mode, ObservableCollection<KeySetItem> keyInfo)
         {
             StartFlag = 0xBB;
             Cmd = 0x30;
@@ -616,40 +614,40 @@ namespace Torbetor.Protocol
             Address[0] = addr[2];
 
 
-            Date = new byte[3 * 128];
-            for (int i = 0; i < Date.Length; i++)
+            Data = new byte[3 * 128];
+            for (int i = 0; i < Data.Length; i++)
             {
-                Date[i] = 0x00;
+                Data[i] = 0x00;
             }
 
             for (int i = 0; i < Math.Min(4, keyInfo.Count); i++)
             {
-                if (model == TransmitMode.Sequential)
+                if (mode == TransmitMode.Sequential)
                 {
-                    Date[i * 64 + 0] = 0x01;
-                    Date[i * 64 + 5] = 0x00;
-                    Date[i * 64 + 53] = 0x00;
+                    Data[i * 64 + 0] = 0x01;
+                    Data[i * 64 + 5] = 0x00;
+                    Data[i * 64 + 53] = 0x00;
                 }
-                else if (model == TransmitMode.Simultaneous)
+                else if (mode == TransmitMode.Simultaneous)
                 {
-                    Date[i * 64 + 0] = 0x01;
-                    Date[i * 64 + 5] = (byte)keyInfo[i].DelayTime;
-                    Date[i * 64 + 53] = 0x01;
+                    Data[i * 64 + 0] = 0x01;
+                    Data[i * 64 + 5] = (byte)keyInfo[i].DelayTime;
+                    Data[i * 64 + 53] = 0x01;
                 }
-                else if (model == TransmitMode.Teaching)
+                else if (mode == TransmitMode.Teaching)
                 {
-                    Date[i * 64 + 0] = 0xFE;
-                    Date[i * 64 + 5] = 0x00;
-                    Date[i * 64 + 53] = 0x02;
+                    Data[i * 64 + 0] = 0xFE;
+                    Data[i * 64 + 5] = 0x00;
+                    Data[i * 64 + 53] = 0x02;
                 }
                 else
                 {
-                    Date[i * 64 + 0] = 0x01;
-                    Date[i * 64 + 5] = 0x00;
-                    Date[i * 64 + 53] = 0x01;
+                    Data[i * 64 + 0] = 0x01;
+                    Data[i * 64 + 5] = 0x00;
+                    Data[i * 64 + 53] = 0x01;
                 }
 
-                GetSerialCfg(keyInfo[i].SerialPortCfg).CopyTo(Date, i * 64 + 1);
+                GetSerialCfg(keyInfo[i].SerialPortCfg).CopyTo(Data, i * 64 + 1);
                 byte[] ctrlAry = new byte[keyInfo[i].ControlCode.ToCharArray().Length];
                 if (!keyInfo[i].IsHEX)
                 {
@@ -660,15 +658,15 @@ namespace Torbetor.Protocol
                     ctrlAry = HexToByte(keyInfo[i].ControlCode);
                 }
                 if (ctrlAry == null) ctrlAry = new byte[0];
-                Date[i * 64 + 8] = (byte)Math.Min(40, ctrlAry.Length);
-                Date[i * 64 + 9] = Date[i * 64 + 8];
-                Array.Copy(ctrlAry, 0, Date, i * 64 + 10, Math.Min(40, ctrlAry.Length));
-                Date[i * 64 + 10 + Math.Min(40, ctrlAry.Length)] = 0xFE;
-                Date[i * 64 + 10 + Math.Min(40, ctrlAry.Length) + 1] = 0x1F;
+                Data[i * 64 + 8] = (byte)Math.Min(40, ctrlAry.Length);
+                Data[i * 64 + 9] = Data[i * 64 + 8];
+                Array.Copy(ctrlAry, 0, Data, i * 64 + 10, Math.Min(40, ctrlAry.Length));
+                Data[i * 64 + 10 + Math.Min(40, ctrlAry.Length)] = 0xFE;
+                Data[i * 64 + 10 + Math.Min(40, ctrlAry.Length) + 1] = 0x1F;
 
-                Date[i * 64 + 52] = Convert.ToByte(keyInfo[i].IsUserDefined);
-                Date[i * 64 + 54] = Convert.ToByte(keyInfo[i].IsShared);
-                BitConverter.GetBytes(keyInfo[i].Id).CopyTo(Date, i * 64 + 55);
+                Data[i * 64 + 52] = Convert.ToByte(keyInfo[i].IsUserDefined);
+                Data[i * 64 + 54] = Convert.ToByte(keyInfo[i].IsShared);
+                BitConverter.GetBytes(keyInfo[i].Id).CopyTo(Data, i * 64 + 55);
             }
 
             Length = 0x01;
@@ -688,10 +686,10 @@ namespace Torbetor.Protocol
                 ms.Write(Address, 0, 3);
                 ms.WriteByte(Length);
                 ms.WriteByte(Length2);
-                ms.Write(Date, 0, Date.Length);
+                ms.Write(Data, 0, Data.Length);
 
                 byte[] buffer = ms.ToArray();
-                byte[] chks = XORChksum.ComputerChkSum(buffer, 0, buffer.Length);
+                byte[] chks = XORChksum.ComputeChkSum(buffer, 0, buffer.Length);
 
                 CalcCode = chks[0];
                 CalcCode2 = CalcCode;

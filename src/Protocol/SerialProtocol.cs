@@ -80,7 +80,7 @@ namespace Torbetor.Protocol
         /// <returns>all serial port's code with one key</returns>
         private static byte[] SerialSetting(int KeyName, TransmitMode mode, ObservableCollection<KeySetItem> keyInfo)
         {
-            return (new ProtocolDate(KeyName, mode, keyInfo).Date);
+            return (new ProtocolDate(KeyName, mode, keyInfo).Data);
         }
         /// <summary>
         /// send RS232 code
@@ -122,7 +122,7 @@ namespace Torbetor.Protocol
         /// <returns>one IR code of the key</returns>
         private static byte[] IRSetting(int KeyName, int iIndex, TransmitMode model, KeySetItem keyInfo, bool bIsAlarmData = false)
         {
-            return (new ProtocolDate(KeyName, iIndex, model, keyInfo, bIsAlarmData).Date);
+            return (new ProtocolDate(KeyName, iIndex, model, keyInfo, bIsAlarmData).Data);
         }
         /// <summary>
         /// send IR code

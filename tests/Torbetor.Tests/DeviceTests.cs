@@ -111,7 +111,7 @@ namespace Torbetor.Tests
             Assert.Equal("BB 30 04 18 00 01 01 25 08 31 13 45 09 07 FF", Hex(sunday, 0, 15));
             Assert.Equal("2C 2C FE 1F", Hex(sunday, 519, 4));
             // other weekdays go as 1..6
-            Assert.Equal("25 12 24 23 59 58 03", Hex(new ProtocolDate(new DateTime(2025, 12, 24, 23, 59, 58)).Date, 0, 7));
+            Assert.Equal("25 12 24 23 59 58 03", Hex(new ProtocolDate(new DateTime(2025, 12, 24, 23, 59, 58)).Data, 0, 7));
         }
 
         [Fact]
