@@ -93,10 +93,10 @@ namespace Torbetor.Protocol
             {
                 if (m_Serial.IsOpen())
                 {
-                    Int32 i = 6 * 512;
-                    using (MemoryStream objMemory = new MemoryStream(i))
+                    Int32 iCountOfWrite = 6 * 512;
+                    using (MemoryStream objMemory = new MemoryStream(iCountOfWrite))
                     {
-                        objMemory.Write(ms.ToArray(), 0, i);
+                        objMemory.Write(ms.ToArray(), 0, iCountOfWrite);
                         byte[] data = new ProtocolDate(objMemory, ControlType.SDG833, 0, false).GetValue();
 
                         m_Serial.SendData(data, "Send RS232 Model A Code", true, false);
@@ -117,12 +117,12 @@ namespace Torbetor.Protocol
         /// generate one IR code of a key
         /// </summary>
         /// <param name="keyName"> key number</param>
-        /// <param name="model"> send mode;1-sql 2-sili 3-repeat</param>
+        /// <param name="mode"> send mode;1-sql 2-sili 3-repeat</param>
         /// <param name="keyInfo"> IR code info </param>
         /// <returns>one IR code of the key</returns>
-        private static byte[] IRSetting(int KeyName, int iIndex, TransmitMode model, KeySetItem keyInfo, bool bIsAlarmData = false)
+        private static byte[] IRSetting(int KeyName, int iIndex, TransmitMode mode, KeySetItem keyInfo, bool bIsAlarmData = false)
         {
-            return (new ProtocolDate(KeyName, iIndex, model, keyInfo, bIsAlarmData).Data);
+            return (new ProtocolDate(KeyName, iIndex, mode, keyInfo, bIsAlarmData).Data);
         }
         /// <summary>
         /// send IR code
@@ -223,7 +223,7 @@ namespace Torbetor.Protocol
             if (m_Serial.IsOpen())
             {
                 byte[] data = AlarmProDate.GetAlarmRS232Code(keySetItems);
-                return m_Serial.SendData(data, string.Format("Send Alarm RS232 Code"), true, false);
+                return m_Serial.SendData(data, "Send Alarm RS232 Code", true, false);
             }
             return false;
         }
@@ -232,16 +232,16 @@ namespace Torbetor.Protocol
         /// </summary>
         /// <param name="KeyName"></param>
         /// <param name="iIndex"></param>
-        /// <param name="model"></param>
+        /// <param name="mode"></param>
         /// <param name="keyInfo"></param>
         /// <param name="bIsAlarmData"></param>
         /// <returns></returns>
-        private static bool SendIRKeySetting(int KeyName, int iIndex, TransmitMode model, KeySetItem keyInfo, bool bIsAlarmData = false)
+        private static bool SendIRKeySetting(int KeyName, int iIndex, TransmitMode mode, KeySetItem keyInfo, bool bIsAlarmData = false)
         {
             if (m_Serial.IsOpen())
             {
-                byte[] data = new ProtocolDate(KeyName, iIndex, model, keyInfo, bIsAlarmData).GetValue();
-                return m_Serial.SendData(data, string.Format("Send Key {0} Mode {1} Of {2} IR Code", KeyName, model.ToString(), iIndex), true, false);
+                byte[] data = new ProtocolDate(KeyName, iIndex, mode, keyInfo, bIsAlarmData).GetValue();
+                return m_Serial.SendData(data, string.Format("Send Key {0} Mode {1} Of {2} IR Code", KeyName, mode.ToString(), iIndex), true, false);
             }
             return false;
         }
@@ -285,7 +285,7 @@ namespace Torbetor.Protocol
             if (m_Serial.IsOpen())
             {
                 byte[] data = new ProtocolDate(ConstValue.CurrentLocator.Main.bIsMaster).GetValue();
-                return m_Serial.SendData(data, string.Format("Send decive status"), true, false);
+                return m_Serial.SendData(data, "Send decive status", true, false);
             }
             return false;
         }
@@ -298,7 +298,7 @@ namespace Torbetor.Protocol
         {
             if (m_Serial.IsOpen())
             {
-                DateTime dt = DateTime.Now.ToLocalTime();
+                DateTime dt = DateTime.Now;
                 byte[] data = new ProtocolDate(dt).GetValue();
                 return m_Serial.SendData(data, "Send Current Date And Time :" + dt.ToString(), true, false);
             }
@@ -312,10 +312,10 @@ namespace Torbetor.Protocol
         {
             if (true == m_Serial.IsOpen())
             {
-                byte[] components = ProtocolDate.GetAddress(iKey, ControlType.RS232, 0, false);
-                byte[] src = new byte[] { 0xBB, 0x23, components[2], components[1], components[0], 0x01, 0x01, 0xFE, 0x1F };
+                byte[] addr = ProtocolDate.GetAddress(iKey, ControlType.RS232, 0, false);
+                byte[] src = new byte[] { 0xBB, 0x23, addr[2], addr[1], addr[0], 0x01, 0x01, 0xFE, 0x1F };
 
-                byte[] buffer2 = new byte[4];
+                byte[] buffer = new byte[4];
 
                 if (ConstValue.CurrentLocator.Main.bIsMaster == false)
                 {
@@ -326,8 +326,8 @@ namespace Torbetor.Protocol
                     try
                     {
                         m_Serial.SendData(src, "Read Key " + iKey + " RS232 Code", false, false);
-                        buffer2 = m_Serial.ReadData(0).ToArray();
-                        if (buffer2.Length >= 521)
+                        buffer = m_Serial.ReadData(0).ToArray();
+                        if (buffer.Length >= 521)
                         {
                             break;
                         }
@@ -340,13 +340,13 @@ namespace Torbetor.Protocol
                     }
 
                 }
-                if (buffer2.Length < 521)
+                if (buffer.Length < 521)
                 {
 
                     return;
                 }
 
-                using (MemoryStream sr = new MemoryStream(buffer2, 7, 512))
+                using (MemoryStream sr = new MemoryStream(buffer, 7, 512))
                 {
                     if ((null != sr) && (512 == sr.Length))
                     {
@@ -396,8 +396,8 @@ namespace Torbetor.Protocol
                             ksItem.IsShared = Convert.ToBoolean(rsCode[54]);
                             ksItem.IsUsed = true;
                             ksItem.IsHEX = true;
-                            int tdId = rsCode[58] << 24 | rsCode[57] << 16 | rsCode[56] << 8 | rsCode[55];
-                            if (tdId == 0)
+                            int iKeyId = rsCode[58] << 24 | rsCode[57] << 16 | rsCode[56] << 8 | rsCode[55];
+                            if (iKeyId == 0)
                             {
                                 ksItem.Id = 0;
                                 ksItem.DeviceType = "Unknown";
@@ -409,44 +409,44 @@ namespace Torbetor.Protocol
                             }
                             else
                             {
-                                KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(tdId, ControlType.RS232, ksItem.IsUserDefined, ksItem.IsShared);
+                                KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(iKeyId, ControlType.RS232, ksItem.IsUserDefined, ksItem.IsShared);
                                 if (null == dbKeySetItem)
                                 {
-                                    int iBuad = 0;
+                                    int iBaud = 0;
                                     switch (rsCode[1])//BuadRate
                                     {
                                         case 0:
-                                            iBuad = 1200;
+                                            iBaud = 1200;
                                             break;
                                         case 1:
-                                            iBuad = 2400;
+                                            iBaud = 2400;
                                             break;
                                         case 2:
-                                            iBuad = 4800;
+                                            iBaud = 4800;
                                             break;
                                         case 3:
-                                            iBuad = 9600;
+                                            iBaud = 9600;
                                             break;
                                         case 4:
-                                            iBuad = 19200;
+                                            iBaud = 19200;
                                             break;
                                         case 5:
-                                            iBuad = 38400;
+                                            iBaud = 38400;
                                             break;
                                         case 6:
-                                            iBuad = 57600;
+                                            iBaud = 57600;
                                             break;
                                         case 7:
-                                            iBuad = 115200;
+                                            iBaud = 115200;
                                             break;
                                         default:
                                             continue;
                                     }
-                                    ksItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
+                                    ksItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBaud, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
                                     ksItem.CommProtal = ControlType.RS232;
-                                    byte[] bytetemp = new byte[40];
-                                    Buffer.BlockCopy(rsCode, 10, bytetemp, 0, 40);
-                                    ksItem.ControlCode = Encoding.ASCII.GetString(bytetemp).Replace("\0", "");
+                                    byte[] ctrlCode = new byte[40];
+                                    Buffer.BlockCopy(rsCode, 10, ctrlCode, 0, 40);
+                                    ksItem.ControlCode = Encoding.ASCII.GetString(ctrlCode).Replace("\0", "");
                                 }
                                 if (null == dbKeySetItem)
                                 {
@@ -458,7 +458,7 @@ namespace Torbetor.Protocol
                                 }
                                 else
                                 {
-                                    ksItem.Id = tdId;
+                                    ksItem.Id = iKeyId;
                                     ksItem.CommProtal = ControlType.RS232;
                                     ksItem.DeviceType = dbKeySetItem.DeviceType;
                                     ksItem.ModelName = dbKeySetItem.ModelName;
@@ -538,9 +538,9 @@ namespace Torbetor.Protocol
                 ksItem.IsShared = Convert.ToBoolean(rsCode[54]);
                 ksItem.IsUsed = true;
 
-                int tdId = rsCode[58] << 24 | rsCode[57] << 16 | rsCode[56] << 8 | rsCode[55];
+                int iKeyId = rsCode[58] << 24 | rsCode[57] << 16 | rsCode[56] << 8 | rsCode[55];
 
-                if (tdId == 0)
+                if (iKeyId == 0)
                 {
                     ksItem.Id = 0;
                     ksItem.DeviceType = "Unknown";
@@ -552,44 +552,44 @@ namespace Torbetor.Protocol
                 }
                 else
                 {
-                    KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(tdId, ControlType.RS232, ksItem.IsUserDefined,ksItem.IsShared);
+                    KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(iKeyId, ControlType.RS232, ksItem.IsUserDefined,ksItem.IsShared);
                     if (null == dbKeySetItem)
                     {
-                        int iBuad = 0;
+                        int iBaud = 0;
                         switch (rsCode[1])//BuadRate
                         {
                             case 0:
-                                iBuad = 1200;
+                                iBaud = 1200;
                                 break;
                             case 1:
-                                iBuad = 2400;
+                                iBaud = 2400;
                                 break;
                             case 2:
-                                iBuad = 4800;
+                                iBaud = 4800;
                                 break;
                             case 3:
-                                iBuad = 9600;
+                                iBaud = 9600;
                                 break;
                             case 4:
-                                iBuad = 19200;
+                                iBaud = 19200;
                                 break;
                             case 5:
-                                iBuad = 38400;
+                                iBaud = 38400;
                                 break;
                             case 6:
-                                iBuad = 57600;
+                                iBaud = 57600;
                                 break;
                             case 7:
-                                iBuad = 115200;
+                                iBaud = 115200;
                                 break;
                             default:
                                 continue;
                         }
-                        ksItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
+                        ksItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBaud, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
                         ksItem.CommProtal = ControlType.RS232;
-                        byte[] bytetemp = new byte[40];
-                        Buffer.BlockCopy(rsCode, 10, bytetemp, 0, 40);
-                        ksItem.ControlCode = Encoding.ASCII.GetString(bytetemp).Replace("\0", "");
+                        byte[] ctrlCode = new byte[40];
+                        Buffer.BlockCopy(rsCode, 10, ctrlCode, 0, 40);
+                        ksItem.ControlCode = Encoding.ASCII.GetString(ctrlCode).Replace("\0", "");
                     }
                     if (null == dbKeySetItem)
                     {
@@ -601,7 +601,7 @@ namespace Torbetor.Protocol
                     }
                     else
                     {
-                        ksItem.Id = tdId;
+                        ksItem.Id = iKeyId;
                         ksItem.CommProtal = ControlType.RS232;
                         ksItem.DeviceType = dbKeySetItem.DeviceType;
                         ksItem.ModelName = dbKeySetItem.ModelName;
@@ -633,10 +633,10 @@ namespace Torbetor.Protocol
         {
             if (m_Serial.IsOpen())
             {
-                byte[] components = ProtocolDate.GetAddress(1, ControlType.RS232, 0, false);
-                byte[] src = new byte[] { 0xBB, 0x23, components[2], components[1], components[0], 0x06, 0x06, 0xFE, 0x1F };
+                byte[] addr = ProtocolDate.GetAddress(1, ControlType.RS232, 0, false);
+                byte[] src = new byte[] { 0xBB, 0x23, addr[2], addr[1], addr[0], 0x06, 0x06, 0xFE, 0x1F };
 
-                byte[] buffer2 = new byte[4];
+                byte[] buffer = new byte[4];
 
                 int iKeyStart = 1;
                 if (ConstValue.CurrentLocator.Main.bIsMaster == false)
@@ -648,8 +648,8 @@ namespace Torbetor.Protocol
                     try
                     {
                         m_Serial.SendData(src, "Read Key All RS232 Code", false, false);
-                        buffer2 = m_Serial.ReadData(0).ToArray();
-                        if (buffer2.Length >= 3081)
+                        buffer = m_Serial.ReadData(0).ToArray();
+                        if (buffer.Length >= 3081)
                         {
                             break;
                         }
@@ -662,12 +662,12 @@ namespace Torbetor.Protocol
                     }
 
                 }
-                if (buffer2.Length < 3081)
+                if (buffer.Length < 3081)
                 {
                     return;
                 }
 
-                using (MemoryStream sr = new MemoryStream(buffer2, 7, 3072))
+                using (MemoryStream sr = new MemoryStream(buffer, 7, 3072))
                 {
                     if ((null != sr) && (3072 == sr.Length))
                     {
@@ -691,10 +691,10 @@ namespace Torbetor.Protocol
         {
             if (m_Serial.IsOpen())
             {
-                byte[] components = ProtocolDate.GetAddress(1, ControlType.IR, iIndex, true);
-                byte[] src = new byte[] { 0xBB, 0x23, components[2], components[1], components[0], 0x01, 0x01, 0xFE, 0x1F };
+                byte[] addr = ProtocolDate.GetAddress(1, ControlType.IR, iIndex, true);
+                byte[] src = new byte[] { 0xBB, 0x23, addr[2], addr[1], addr[0], 0x01, 0x01, 0xFE, 0x1F };
 
-                byte[] buffer2 = new byte[4];
+                byte[] buffer = new byte[4];
                 for (int iRetryCount = 0; iRetryCount < m_retryTimes; iRetryCount++)
                 {
                     if (false == m_Serial.SendData(src, "Read Alarm Key " + iIndex + " IR Code", false, false))
@@ -702,8 +702,8 @@ namespace Torbetor.Protocol
                         return null;
                     }
 
-                    buffer2 = m_Serial.ReadData(0).ToArray();
-                    if (521 == buffer2.Length)
+                    buffer = m_Serial.ReadData(0).ToArray();
+                    if (521 == buffer.Length)
                     {
                         break;
                     }
@@ -711,44 +711,42 @@ namespace Torbetor.Protocol
                     Thread.Sleep(500);
                 }
 
-                if (521 != buffer2.Length)
+                if (521 != buffer.Length)
                 {
                     return null;
                 }
-                using (MemoryStream sr = new MemoryStream(buffer2, 7, 512))
+                using (MemoryStream sr = new MemoryStream(buffer, 7, 512))
                 {
                     if ((null != sr) && (512 == sr.Length))
                     {
-                        byte[] rsCode = new byte[512];
-                        Buffer.BlockCopy(sr.ToArray(), 0, rsCode, 0, 512);
+                        byte[] irCode = new byte[512];
+                        Buffer.BlockCopy(sr.ToArray(), 0, irCode, 0, 512);
 
-                        if (rsCode[0] + rsCode[1] == 0)
+                        if (irCode[0] + irCode[1] == 0)
                         {
                             return null;
                         }
 
                         KeySetItem ksItem = new KeySetItem();
-                        if (rsCode[10] == 1)
+                        if (irCode[10] == 1)
                         {
-                            ksItem.DelayTime = rsCode[2];
+                            ksItem.DelayTime = irCode[2];
                         }
                         else
                         {
                             ksItem.DelayTime = 0;
                         }
 
-                        ksItem.IsUserDefined = Convert.ToBoolean(rsCode[4]);
+                        ksItem.IsUserDefined = Convert.ToBoolean(irCode[4]);
                         ksItem.IsUsed = true;
                         ksItem.IsHEX = true;
-                        ksItem.IsShared = Convert.ToBoolean(rsCode[5]) ;
-                        int tdId = rsCode[9] << 24 | rsCode[8] << 16 | rsCode[7] << 8 | rsCode[6];
+                        ksItem.IsShared = Convert.ToBoolean(irCode[5]) ;
+                        int iKeyId = irCode[9] << 24 | irCode[8] << 16 | irCode[7] << 8 | irCode[6];
                         ksItem.SerialPortCfg = "";
                         ksItem.CommProtal = ControlType.IR;
-                        byte[] bytetemp = new byte[512];
-                        Buffer.BlockCopy(rsCode, 0, bytetemp, 0, 512);
-                        ksItem.ControlCode = BitConverter.ToString(bytetemp).Replace("-", " ");
+                        ksItem.ControlCode = BitConverter.ToString(irCode).Replace("-", " ");
 
-                        if (tdId == 0)
+                        if (iKeyId == 0)
                         {
                             ksItem.Id = 0;
                             ksItem.DeviceType = "Unknown";
@@ -758,7 +756,7 @@ namespace Torbetor.Protocol
                         }
                         else
                         {
-                            KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(tdId, ControlType.IR, ksItem.IsUserDefined, ksItem.IsShared);
+                            KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(iKeyId, ControlType.IR, ksItem.IsUserDefined, ksItem.IsShared);
                             if (null == dbKeySetItem)
                             {
                                 ksItem.Id = 0;
@@ -771,7 +769,7 @@ namespace Torbetor.Protocol
                             }
                             else
                             {
-                                ksItem.Id = tdId;
+                                ksItem.Id = iKeyId;
                                 ksItem.DeviceType = dbKeySetItem.DeviceType;
                                 ksItem.ModelName = dbKeySetItem.ModelName;
                                 ksItem.BrandName = dbKeySetItem.BrandName;
@@ -794,18 +792,18 @@ namespace Torbetor.Protocol
         /// <returns></returns>
         public static KeySetItem[] ReadAlarmRS232Code()
         {
-            KeySetItem[] ksItem = new KeySetItem[24];
+            KeySetItem[] ksItems = new KeySetItem[24];
             if (m_Serial.IsOpen())
             {
                 byte[] src = new byte[] { 0xBB, 0x23, 0x03, 0xF4, 0x00, 0x03, 0x03, 0xfe, 0x1f };
 
-                byte[] buffer2 = new byte[4];
+                byte[] buffer = new byte[4];
                 for (int iRetryCount = 0; iRetryCount < m_retryTimes; iRetryCount++)
                 {
                     m_Serial.SendData(src, "Read Alarm Key RS232 Code", false, false);
 
-                    buffer2 = m_Serial.ReadData(0).ToArray();
-                    if (buffer2.Length >= 1545)//receive floating-frome data
+                    buffer = m_Serial.ReadData(0).ToArray();
+                    if (buffer.Length >= 1545)//receive floating-frome data
                     {
                         break;
                     }
@@ -813,22 +811,22 @@ namespace Torbetor.Protocol
                     Thread.Sleep(500);
                 }
 
-                if (buffer2.Length < 1545)
+                if (buffer.Length < 1545)
                 {
-                    return ksItem;
+                    return ksItems;
                 }
-                using (MemoryStream sr = new MemoryStream(buffer2, 7, 24 * 64))
+                using (MemoryStream sr = new MemoryStream(buffer, 7, 24 * 64))
                 {
                     if ((null != sr) && (24 * 64 == sr.Length))
                     {
-                        for (int item = 0; item < 24; item++)
+                        for (int index = 0; index < 24; index++)
                         {
                             byte[] rsCode = new byte[64];
-                            Buffer.BlockCopy(sr.ToArray(), item * 64, rsCode, 0, 64);
+                            Buffer.BlockCopy(sr.ToArray(), index * 64, rsCode, 0, 64);
 
                             if (rsCode[0] == 0)
                             {
-                                ksItem[item] = null;
+                                ksItems[index] = null;
                                 continue;
                             }
 
@@ -837,8 +835,8 @@ namespace Torbetor.Protocol
                             keyItem.IsUsed = true;
                             keyItem.IsHEX = true;
                             keyItem.IsShared = Convert.ToBoolean(rsCode[53]);
-                            int tdId = rsCode[57] << 24 | rsCode[56] << 16 | rsCode[55] << 8 | rsCode[54];
-                            if (tdId == 0)
+                            int iKeyId = rsCode[57] << 24 | rsCode[56] << 16 | rsCode[55] << 8 | rsCode[54];
+                            if (iKeyId == 0)
                             {
                                 keyItem.Id = 0;
                                 keyItem.DeviceType = "Unknown";
@@ -848,44 +846,44 @@ namespace Torbetor.Protocol
                             }
                             else
                             {
-                                KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(tdId, ControlType.RS232, keyItem.IsUserDefined, keyItem.IsShared);
+                                KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(iKeyId, ControlType.RS232, keyItem.IsUserDefined, keyItem.IsShared);
                                 if (null == dbKeySetItem)
                                 {
-                                    int iBuad = 0;
+                                    int iBaud = 0;
                                     switch (rsCode[1])
                                     {
                                         case 0:
-                                            iBuad = 1200;
+                                            iBaud = 1200;
                                             break;
                                         case 1:
-                                            iBuad = 2400;
+                                            iBaud = 2400;
                                             break;
                                         case 2:
-                                            iBuad = 4800;
+                                            iBaud = 4800;
                                             break;
                                         case 3:
-                                            iBuad = 9600;
+                                            iBaud = 9600;
                                             break;
                                         case 4:
-                                            iBuad = 19200;
+                                            iBaud = 19200;
                                             break;
                                         case 5:
-                                            iBuad = 38400;
+                                            iBaud = 38400;
                                             break;
                                         case 6:
-                                            iBuad = 57600;
+                                            iBaud = 57600;
                                             break;
                                         case 7:
-                                            iBuad = 115200;
+                                            iBaud = 115200;
                                             break;
                                         default:
                                             continue;
                                     }
-                                    keyItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBuad, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
+                                    keyItem.SerialPortCfg = string.Format("{0},{1},{2},{3}", iBaud, rsCode[3], (1 == rsCode[4] ? 2 : 1), (0 == rsCode[2] ? 8 : 7));
                                     keyItem.CommProtal = ControlType.RS232;
-                                    byte[] bytetemp = new byte[40];
-                                    Buffer.BlockCopy(rsCode, 10, bytetemp, 0, 40);
-                                    keyItem.ControlCode = Encoding.ASCII.GetString(bytetemp).Replace("\0", "");
+                                    byte[] ctrlCode = new byte[40];
+                                    Buffer.BlockCopy(rsCode, 10, ctrlCode, 0, 40);
+                                    keyItem.ControlCode = Encoding.ASCII.GetString(ctrlCode).Replace("\0", "");
                                 }
                                 if (null == dbKeySetItem)
                                 {
@@ -896,14 +894,14 @@ namespace Torbetor.Protocol
                                     keyItem.FunctionType = "Unknown";
                                     keyItem.UpLoadIP = string.Empty;
                                     keyItem.UpLoadInfo = string.Empty;
-                                    ksItem[item] = keyItem;
+                                    ksItems[index] = keyItem;
                                 }
                                 else
                                 {
                                     dbKeySetItem.IsUserDefined = keyItem.IsUserDefined;
                                     dbKeySetItem.IsUsed = true;
                                     dbKeySetItem.IsShared = keyItem.IsShared;
-                                    ksItem[item] = dbKeySetItem;
+                                    ksItems[index] = dbKeySetItem;
                                 }
                             }
 
@@ -911,7 +909,7 @@ namespace Torbetor.Protocol
                     }
                 }
             }
-            return ksItem;
+            return ksItems;
         }
         /// <summary>
         /// read Schedule information
@@ -965,17 +963,17 @@ namespace Torbetor.Protocol
                                 }
 
                                 SchduleItem schduleItem = new SchduleItem();
-                                int iksTime, iksMinute;
-                                iksTime = Convert.ToInt32(irAlarms[21 * irKey + 3 * iday]);
-                                iksMinute = Convert.ToInt32(irAlarms[21 * irKey + 3 * iday + 1]);
-                                iksTime = (iksTime / 16) * 10 + iksTime % 16;
+                                int iksHour, iksMinute;
+                                iksHour = irAlarms[21 * irKey + 3 * iday];
+                                iksMinute = irAlarms[21 * irKey + 3 * iday + 1];
+                                iksHour = (iksHour / 16) * 10 + iksHour % 16;
                                 iksMinute = (iksMinute / 16) * 10 + iksMinute % 16;
-                                if (iksTime == 0 && iksMinute == 0)
+                                if (iksHour == 0 && iksMinute == 0)
                                 {
                                     continue;
                                 }
 
-                                schduleItem.schduleTime = new DateTime(1900, 1, 1, iksTime, iksMinute, 0);
+                                schduleItem.schduleTime = new DateTime(1900, 1, 1, iksHour, iksMinute, 0);
                                 schduleItem.iAlarmDays = alarmDays;
                                 iAlarmCount++;
                                 schduleItem.keySetInfo = sourceItem;
@@ -992,9 +990,9 @@ namespace Torbetor.Protocol
                         byte[] all232Alarms = new byte[512];
                         Buffer.BlockCopy(sr.ToArray(), 512, all232Alarms, 0, 512);
                         KeySetItem[] r232SourceItems = ReadAlarmRS232Code();
-                        for (int i232Count = 0; i232Count < 24 && iAlarmCount < 30; i232Count++)
+                        for (int i232Key = 0; i232Key < 24 && iAlarmCount < 30; i232Key++)
                         {
-                            KeySetItem r232SourceItem = r232SourceItems[i232Count];
+                            KeySetItem r232SourceItem = r232SourceItems[i232Key];
                             if (null == r232SourceItem)
                             {
                                 continue;
@@ -1003,23 +1001,23 @@ namespace Torbetor.Protocol
                             {
                                 SchduleItem schduleItem = new SchduleItem();
                                 byte alarmDays = 0;
-                                alarmDays = all232Alarms[21 * i232Count + 3 * iday + 2];
+                                alarmDays = all232Alarms[21 * i232Key + 3 * iday + 2];
                                 if ((alarmDays == 0) || (alarmDays & 0x80) == 0x80)
                                 {
                                     continue;
                                 }
 
-                                int iksTime, iksMinute;
-                                iksTime = Convert.ToInt32(all232Alarms[21 * i232Count + 3 * iday]);
-                                iksMinute = Convert.ToInt32(all232Alarms[21 * i232Count + 3 * iday + 1]);
-                                iksTime = (iksTime / 16) * 10 + iksTime % 16;
+                                int iksHour, iksMinute;
+                                iksHour = all232Alarms[21 * i232Key + 3 * iday];
+                                iksMinute = all232Alarms[21 * i232Key + 3 * iday + 1];
+                                iksHour = (iksHour / 16) * 10 + iksHour % 16;
                                 iksMinute = (iksMinute / 16) * 10 + iksMinute % 16;
-                                if (iksTime == 0 && iksMinute == 0)
+                                if (iksHour == 0 && iksMinute == 0)
                                 {
                                     continue;
                                 }
 
-                                schduleItem.schduleTime = new DateTime(1900, 1, 1, iksTime, iksMinute, 0);
+                                schduleItem.schduleTime = new DateTime(1900, 1, 1, iksHour, iksMinute, 0);
                                 schduleItem.iAlarmDays = alarmDays;
                                 iAlarmCount++;
                                 schduleItem.keySetInfo = r232SourceItem;
@@ -1049,12 +1047,12 @@ namespace Torbetor.Protocol
 
 
                                 SchduleItem schduleItem = new SchduleItem();
-                                int iksTime, iksMinute;
-                                iksTime = Convert.ToInt32((byte)(dv12Alarms[21 * dv12CurAlarm + 3 * iday] & 0x3f));
-                                iksMinute = Convert.ToInt32(dv12Alarms[21 * dv12CurAlarm + 3 * iday + 1]);
-                                iksTime = (iksTime / 16) * 10 + iksTime % 16;
+                                int iksHour, iksMinute;
+                                iksHour = dv12Alarms[21 * dv12CurAlarm + 3 * iday] & 0x3f;
+                                iksMinute = dv12Alarms[21 * dv12CurAlarm + 3 * iday + 1];
+                                iksHour = (iksHour / 16) * 10 + iksHour % 16;
                                 iksMinute = (iksMinute / 16) * 10 + iksMinute % 16;
-                                schduleItem.schduleTime = new DateTime(1900, 1, 1, iksTime, iksMinute, 0);
+                                schduleItem.schduleTime = new DateTime(1900, 1, 1, iksHour, iksMinute, 0);
                                 schduleItem.iAlarmDays = alarmDays;
                                 KeySetItem keyInfo = new KeySetItem();
                                 keyInfo.IsUsed = true;
@@ -1128,19 +1126,19 @@ namespace Torbetor.Protocol
 
                         for (int i = 1; i <= 8; i++)
                         {
-                            var ctrlCodes = from v in ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets
-                                            where v.KeyName == (i + 8)
-                                            select v;
-                            AllKeyDetails tempCtrlCode;
-                            if (ctrlCodes.Any())
+                            var query = from v in ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets
+                                        where v.KeyName == (i + 8)
+                                        select v;
+                            AllKeyDetails keyDetail;
+                            if (query.Any())
                             {
-                                tempCtrlCode = ctrlCodes.First();
+                                keyDetail = query.First();
                             }
                             else
                             {
-                                tempCtrlCode = new AllKeyDetails();
+                                keyDetail = new AllKeyDetails();
                             }
-                            tempCtrlCode.KeyName = i + 8;
+                            keyDetail.KeyName = i + 8;
                             if (usDv12Ctrl[i - 1] != 0)
                             {
                                 KeySetItem keySetItem = new KeySetItem();
@@ -1165,12 +1163,12 @@ namespace Torbetor.Protocol
                                     keySetItem.ControlCode = "0x01";
                                 }
 
-                                tempCtrlCode.SubKeySets.Add(keySetItem);
+                                keyDetail.SubKeySets.Add(keySetItem);
                                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                                 {
-                                    if (tempCtrlCode.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(tempCtrlCode))
+                                    if (keyDetail.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(keyDetail))
                                     {
-                                        ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(tempCtrlCode);
+                                        ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(keyDetail);
                                     }
                                 }
                                                     ));
@@ -1217,9 +1215,7 @@ namespace Torbetor.Protocol
                     {
                         byte[] usVer = new byte[5];
                         Buffer.BlockCopy(sr.ToArray(), 20, usVer, 0, 5);
-                        string strVer = Encoding.ASCII.GetString(usVer).ToString();
-
-                        ConstValue.CurrentLocator.Main.FirmWareVerA = strVer;
+                        ConstValue.CurrentLocator.Main.FirmWareVerA = Encoding.ASCII.GetString(usVer);
                     }
                 }
             }
@@ -1261,9 +1257,7 @@ namespace Torbetor.Protocol
                     {
                         byte[] usVer = new byte[5];
                         Buffer.BlockCopy(sr.ToArray(), 20, usVer, 0, 5);
-                        string strVer = Encoding.ASCII.GetString(usVer).ToString();
-
-                        ConstValue.CurrentLocator.Main.FirmWareVerB = strVer;
+                        ConstValue.CurrentLocator.Main.FirmWareVerB = Encoding.ASCII.GetString(usVer);
                     }
                 }
             }
@@ -1304,9 +1298,7 @@ namespace Torbetor.Protocol
                     {
                         byte[] usVer = new byte[5];
                         Buffer.BlockCopy(sr.ToArray(), 0, usVer, 0, 5);
-                        string strVer = Encoding.ASCII.GetString(usVer).ToString();
-
-                        ConstValue.CurrentLocator.Main.FirmWareVerA = strVer;
+                        ConstValue.CurrentLocator.Main.FirmWareVerA = Encoding.ASCII.GetString(usVer);
                     }
                 }
             }
@@ -1348,7 +1340,7 @@ namespace Torbetor.Protocol
                     {
                         byte[] usstatus = new byte[7];
                         Buffer.BlockCopy(sr.ToArray(), 0, usstatus, 0, 7);
-                        if (System.Text.Encoding.ASCII.GetString(usstatus).ToString().CompareTo("slave\n\r") != 0)
+                        if (System.Text.Encoding.ASCII.GetString(usstatus).CompareTo("slave\n\r") != 0)
                             ConstValue.CurrentLocator.Main.bIsMaster = true;
                         else
                             ConstValue.CurrentLocator.Main.bIsMaster = false;
@@ -1398,20 +1390,20 @@ namespace Torbetor.Protocol
                 {
                     if ((null != sr) && (512 == sr.Length))
                     {
-                        byte[] usDv12Ctrl = new byte[5];
-                        Buffer.BlockCopy(sr.ToArray(), 8, usDv12Ctrl, 0, 5);
-                        int iTempByte = Convert.ToInt32((usDv12Ctrl[0]& 0xFF).ToString(), 10);
-                        iTempByte = iTempByte / 16 * 10 + iTempByte % 16+2000;
-                        int iTempByte1 = Convert.ToInt32((usDv12Ctrl[1]& 0xFF).ToString(), 10);
-                        iTempByte1 = iTempByte1 / 16 * 10 + iTempByte1 % 16;
-                        int iTempByte2 = Convert.ToInt32((usDv12Ctrl[2]& 0xFF).ToString(), 10);
-                        iTempByte2 = iTempByte2 / 16 * 10 + iTempByte2 % 16;
-                        int iTempByte3 = Convert.ToInt32((usDv12Ctrl[3]&0xFF).ToString(), 10);
-                        iTempByte3 = iTempByte3 / 16 * 10 + iTempByte3 % 16;
-                        int iTempByte4 = Convert.ToInt32((usDv12Ctrl[4] & 0xFF).ToString(), 10);
-                        iTempByte4 = iTempByte4 / 16 * 10 + iTempByte4 % 16;
-                        string strDateandTime = iTempByte3.ToString() + ":" + iTempByte4.ToString() + "  ";
-                        strDateandTime += iTempByte2.ToString()+"-"+iTempByte1.ToString()+"-"+iTempByte.ToString();
+                        byte[] usDateTime = new byte[5];
+                        Buffer.BlockCopy(sr.ToArray(), 8, usDateTime, 0, 5);
+                        int iYear = usDateTime[0];
+                        iYear = iYear / 16 * 10 + iYear % 16+2000;
+                        int iMonth = usDateTime[1];
+                        iMonth = iMonth / 16 * 10 + iMonth % 16;
+                        int iDay = usDateTime[2];
+                        iDay = iDay / 16 * 10 + iDay % 16;
+                        int iHour = usDateTime[3];
+                        iHour = iHour / 16 * 10 + iHour % 16;
+                        int iMinute = usDateTime[4];
+                        iMinute = iMinute / 16 * 10 + iMinute % 16;
+                        string strDateandTime = iHour.ToString() + ":" + iMinute.ToString() + "  ";
+                        strDateandTime += iDay.ToString()+"-"+iMonth.ToString()+"-"+iYear.ToString();
 
                         return strDateandTime;
                     }
@@ -1481,7 +1473,7 @@ namespace Torbetor.Protocol
                             }
                         }
 
-                        int iCurrentArr = 1;
+                        int iCurrentGroup = 1;
                         for (int backArr = 0; backArr < 8; backArr++)
                         {
                             if (usDv12Ctrl[20 + backArr] == 2)
@@ -1491,19 +1483,19 @@ namespace Torbetor.Protocol
                                              select v;
                                 if (lights.Any() && lights.First().blGroup == 0)
                                 {
-                                    lights.First().blGroup = iCurrentArr;
-                                    for (int backArr1 = 0; backArr1 < 8; backArr1++)
+                                    lights.First().blGroup = iCurrentGroup;
+                                    for (int backArrInGroup = 0; backArrInGroup < 8; backArrInGroup++)
                                     {
-                                        if (usDv12Ctrl[30 + backArr * 10 + backArr1] == 2)
+                                        if (usDv12Ctrl[30 + backArr * 10 + backArrInGroup] == 2)
                                         {
-                                            var lights1 = from v in ConstValue.CurrentLocator.Main.AppConfigs.AllBtn.backLights
-                                                          where (v.blKeyName == (backArr1 + 1 + iKeyCurrent))
-                                                          select v;
-                                            if (lights1.Any())
-                                                lights1.First().blGroup = iCurrentArr;
+                                            var lightsInGroup = from v in ConstValue.CurrentLocator.Main.AppConfigs.AllBtn.backLights
+                                                                where (v.blKeyName == (backArrInGroup + 1 + iKeyCurrent))
+                                                                select v;
+                                            if (lightsInGroup.Any())
+                                                lightsInGroup.First().blGroup = iCurrentGroup;
                                         }
                                     }
-                                    iCurrentArr++;
+                                    iCurrentGroup++;
                                 }
                             }
                         }
@@ -1521,20 +1513,20 @@ namespace Torbetor.Protocol
                         }
                         for (int i = 1; i <= 8; i++)
                         {
-                            var tempKey = from value in ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets
-                                          where (value.KeyName == (i + iKeyCurrent))
-                                          select value;
-                            AllKeyDetails tempCtrlCode;
+                            var query = from value in ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets
+                                        where (value.KeyName == (i + iKeyCurrent))
+                                        select value;
+                            AllKeyDetails keyDetail;
                             //find the each modle's DC12V-control code and mode
-                            if (tempKey.Any())
+                            if (query.Any())
                             {
-                                tempCtrlCode = tempKey.First();
+                                keyDetail = query.First();
                             }
                             else
                             {
-                                tempCtrlCode = new AllKeyDetails();
+                                keyDetail = new AllKeyDetails();
                             }
-                            tempCtrlCode.KeyName = i + iKeyCurrent;
+                            keyDetail.KeyName = i + iKeyCurrent;
 
                             if (usDv12Ctrl[i - 1] != 0)
                             {
@@ -1560,13 +1552,13 @@ namespace Torbetor.Protocol
                                     keySetItem.ControlCode = "0x01";
                                 }
 
-                                tempCtrlCode.SubKeySets.Add(keySetItem);
+                                keyDetail.SubKeySets.Add(keySetItem);
 
                                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                                 {
-                                    if (tempCtrlCode.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(tempCtrlCode))
+                                    if (keyDetail.SubKeySets.Any() && !ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Contains(keyDetail))
                                     {
-                                        ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(tempCtrlCode);
+                                        ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Add(keyDetail);
                                     }
                                 }
                                     ));
@@ -1716,18 +1708,18 @@ namespace Torbetor.Protocol
         /// </summary>
         public static byte[] ReadDV12Alarm()
         {
-            byte[] arr232 = new byte[8];
+            byte[] arrDV12 = new byte[8];
             if (true == m_Serial.IsOpen())
             {
                 byte[] src = new byte[] { 0xBB, 0x23, 0x03, 0xF0, 0x00, 0x01, 0x01, 0xFE, 0x1F };
 
-                byte[] buffer2 = new byte[4];
+                byte[] buffer = new byte[4];
                 for (int iRetryCount = 0; iRetryCount < m_retryTimes; iRetryCount++)
                 {
                     m_Serial.SendData(src, "Read Alarm Key DC12V Code", false, false);
 
-                    buffer2 = m_Serial.ReadData(0).ToArray();
-                    if (buffer2.Length >= 521)
+                    buffer = m_Serial.ReadData(0).ToArray();
+                    if (buffer.Length >= 521)
                     {
                         break;
                     }
@@ -1735,20 +1727,20 @@ namespace Torbetor.Protocol
                     Thread.Sleep(500);
                 }
 
-                if (buffer2.Length < 521)
+                if (buffer.Length < 521)
                 {
                     return null;
                 }
-                using (MemoryStream sr = new MemoryStream(buffer2, 7, 512))
+                using (MemoryStream sr = new MemoryStream(buffer, 7, 512))
                 {
                     if ((null != sr) && (512 == sr.Length))
                     {
-                        Buffer.BlockCopy(sr.ToArray(), 0, arr232, 0, 8);
+                        Buffer.BlockCopy(sr.ToArray(), 0, arrDV12, 0, 8);
                     }
                 }
             }
 
-            return arr232;
+            return arrDV12;
         }
 
         /// <summary>
@@ -1759,8 +1751,8 @@ namespace Torbetor.Protocol
         {
             if (true == m_Serial.IsOpen())
             {
-                byte[] components = ProtocolDate.GetAddress(iKey, ControlType.IR, 0, false);
-                byte[] src = new byte[] { 0xBB, 0x23, components[2], components[1], components[0], 0x03, 0x03, 0xFE, 0x1F };
+                byte[] addr = ProtocolDate.GetAddress(iKey, ControlType.IR, 0, false);
+                byte[] src = new byte[] { 0xBB, 0x23, addr[2], addr[1], addr[0], 0x03, 0x03, 0xFE, 0x1F };
 
                 byte[] preCodes = new byte[4];
                 if (ConstValue.CurrentLocator.Main.bIsMaster == false)
@@ -1806,17 +1798,17 @@ namespace Torbetor.Protocol
 
                         for (int irIndex = 0; irIndex < 3; irIndex++)
                         {
-                            byte[] rsCode = new byte[512];
-                            Buffer.BlockCopy(sr.ToArray(), irIndex * 512, rsCode, 0, 512);
-                            if ((rsCode[0] + rsCode[1]) == 0)
+                            byte[] irCode = new byte[512];
+                            Buffer.BlockCopy(sr.ToArray(), irIndex * 512, irCode, 0, 512);
+                            if ((irCode[0] + irCode[1]) == 0)
                             {
                                 continue;
                             }
-                            if (rsCode[10] == 0)
+                            if (irCode[10] == 0)
                             {
                                 keyDetail.TranMode = TransmitMode.Sequential;
                             }
-                            else if (rsCode[10] == 1)
+                            else if (irCode[10] == 1)
                             {
                                 keyDetail.TranMode = TransmitMode.Simultaneous;
                             }
@@ -1825,26 +1817,24 @@ namespace Torbetor.Protocol
                                 keyDetail.TranMode = TransmitMode.Repeat;
                             }
                             KeySetItem ksItem = new KeySetItem();
-                            if (rsCode[10] == 1)
+                            if (irCode[10] == 1)
                             {
-                                ksItem.DelayTime = rsCode[2];
+                                ksItem.DelayTime = irCode[2];
                             }
                             else
                             {
                                 ksItem.DelayTime = 0;
                             }
-                            ksItem.IsUserDefined = Convert.ToBoolean(rsCode[4]);
+                            ksItem.IsUserDefined = Convert.ToBoolean(irCode[4]);
                             ksItem.IsUsed = true;
                             ksItem.IsHEX = true;
-                            ksItem.IsShared = Convert.ToBoolean(rsCode[5]);
-                            int tdId = rsCode[9] << 24 | rsCode[8] << 16 | rsCode[7] << 8 | rsCode[6];
+                            ksItem.IsShared = Convert.ToBoolean(irCode[5]);
+                            int iKeyId = irCode[9] << 24 | irCode[8] << 16 | irCode[7] << 8 | irCode[6];
                             ksItem.SerialPortCfg = "";
                             ksItem.CommProtal = ControlType.IR;
-                            byte[] bytetemp = new byte[512];
-                            Buffer.BlockCopy(rsCode, 0, bytetemp, 0, 512);
-                            ksItem.ControlCode = BitConverter.ToString(bytetemp).Replace("-", " ");
+                            ksItem.ControlCode = BitConverter.ToString(irCode).Replace("-", " ");
 
-                            if (tdId == 0)
+                            if (iKeyId == 0)
                             {
                                 ksItem.Id = 0;
                                 ksItem.DeviceType = "Unknown";
@@ -1854,7 +1844,7 @@ namespace Torbetor.Protocol
                             }
                             else
                             {
-                                KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(tdId, ControlType.IR, ksItem.IsUserDefined,ksItem.IsShared);
+                                KeySetItem dbKeySetItem = SQLiteDBInterface.GetKeyInfoFromDB(iKeyId, ControlType.IR, ksItem.IsUserDefined,ksItem.IsShared);
                                 if (null == dbKeySetItem)
                                 {
                                     ksItem.Id = 0;
@@ -1867,7 +1857,7 @@ namespace Torbetor.Protocol
                                 }
                                 else
                                 {
-                                    ksItem.Id = tdId;
+                                    ksItem.Id = iKeyId;
                                     ksItem.DeviceType = dbKeySetItem.DeviceType;
                                     ksItem.ModelName = dbKeySetItem.ModelName;
                                     ksItem.BrandName = dbKeySetItem.BrandName;
@@ -1906,20 +1896,20 @@ namespace Torbetor.Protocol
             }
             if (m_Serial.IsOpen())
             {
-                byte[] LearnIrcodes = new byte[] { 0xAA, 0xA0, 0x00, 0x00, 0x00, 0x17, 0x17, 0xFE, 0x1F };
+                byte[] LearnIrCmd = new byte[] { 0xAA, 0xA0, 0x00, 0x00, 0x00, 0x17, 0x17, 0xFE, 0x1F };
 
                 byte[] buffer = new byte[4];
-                for (int iRetryCount = 0; iRetryCount < 5; iRetryCount++)
+                for (int iRetryCount = 0; iRetryCount < m_retryTimes; iRetryCount++)
                 {
-                    if (true == m_Serial.SendDataValue(LearnIrcodes, "Send Learm IR Cmd"))
+                    if (true == m_Serial.SendDataValue(LearnIrCmd, "Send Learm IR Cmd"))
                     {
                         buffer = m_Serial.ReadData(0).ToArray();
-                        if (buffer.Length == LearnIrcodes.Length)
+                        if (buffer.Length == LearnIrCmd.Length)
                         {
                             bool bIsCorrect = true;
                             for (int index = 0; index < buffer.Length; index++)
                             {
-                                if (buffer[index] != LearnIrcodes[index])
+                                if (buffer[index] != LearnIrCmd[index])
                                 {
                                     bIsCorrect = false;
                                     break;
@@ -1948,10 +1938,10 @@ namespace Torbetor.Protocol
                     return string.Empty;
                 }
 
-                byte[] IrcodeBuffer = new byte[] { 0xBB, 0x23, 0x03, 0x2E, 0x00, 0x01, 0x01, 0xFE, 0x1F };
-                for (int iRetryCount = 0; iRetryCount < 5; iRetryCount++)
+                byte[] ReadIrcodeCmd = new byte[] { 0xBB, 0x23, 0x03, 0x2E, 0x00, 0x01, 0x01, 0xFE, 0x1F };
+                for (int iRetryCount = 0; iRetryCount < m_retryTimes; iRetryCount++)
                 {
-                    m_Serial.SendData(IrcodeBuffer, "Read Learn IR Code", false, false);
+                    m_Serial.SendData(ReadIrcodeCmd, "Read Learn IR Code", false, false);
 
                     buffer = m_Serial.ReadData(0).ToArray();
                     if (buffer.Length >= 521)
@@ -1979,7 +1969,7 @@ namespace Torbetor.Protocol
         /// <summary>
         /// Send all code to device
         /// </summary>
-        public static int WriteToDevice2()
+        public static int WriteToDevice()
         {
             int iRet = 0;
             if (m_Serial.IsOpen() == false)
@@ -2108,11 +2098,11 @@ namespace Torbetor.Protocol
                 }
 
                 iRet++;
-                byte[] vDC12CodeMode = new byte[8];
+                byte[] vDC12CtrlCode = new byte[8];
                 byte[] vDC12SendCodeMode = new byte[8];
                 for (int i = 1; i <= 8; i++)
                 {
-                    vDC12CodeMode[i - 1] = 0x00;
+                    vDC12CtrlCode[i - 1] = 0x00;
                     vDC12SendCodeMode[i - 1] = 0x00;
                     int iKeyCurrent = i;
                     if (ConstValue.CurrentLocator.Main.bIsMaster == false)
@@ -2135,11 +2125,11 @@ namespace Torbetor.Protocol
                         {
                             if (DC12VCode.First().FunctionType == "Start Voltage")
                             {
-                                vDC12CodeMode[i - 1] = 0x02;
+                                vDC12CtrlCode[i - 1] = 0x02;
                             }
                             else if (DC12VCode.First().FunctionType == "Stop Voltage")
                             {
-                                vDC12CodeMode[i - 1] = 0x01;
+                                vDC12CtrlCode[i - 1] = 0x01;
                             }
                         }
                     }
@@ -2149,7 +2139,7 @@ namespace Torbetor.Protocol
                 {
                     return iRet;
                 }
-                SendDV12CodeAndMode(vDC12SendCodeMode, vDC12CodeMode, 0);
+                SendDV12CodeAndMode(vDC12SendCodeMode, vDC12CtrlCode, 0);
 
                 iRet++;
                 if (IsCancel == true)

@@ -8,14 +8,14 @@ namespace Torbetor
 {
     public partial class CopyToDevice : Window
     {
-        // Shows the progress of WriteToDevice2 (m_iCountOfCode: 8 RS-232 + 8 IR + 8 DC12V steps)
+        // Shows the progress of WriteToDevice (m_iCountOfCode: 8 RS-232 + 8 IR + 8 DC12V steps)
         DispatcherTimer m_Timer;
 
         public CopyToDevice()
         {
             InitializeComponent();
 
-            // WriteToDevice2 does not reset the count, and a cancelled write can still count its DC12V keys after CloseSerialPort
+            // WriteToDevice does not reset the count, and a cancelled write can still count its DC12V keys after CloseSerialPort
             SerialProtocol.m_iCountOfCode = 0;
             m_Timer = new DispatcherTimer(TimeSpan.FromMilliseconds(100), DispatcherPriority.Normal, (s, e) => prgLoadPercent.Value = SerialProtocol.m_iCountOfCode, this.Dispatcher);
 
@@ -30,7 +30,7 @@ namespace Torbetor
             {
                 try
                 {
-                    iErrCode = SerialProtocol.WriteToDevice2();
+                    iErrCode = SerialProtocol.WriteToDevice();
                 }
                 catch (Exception)
                 {
