@@ -352,7 +352,7 @@ namespace Torbetor
                 }
                 m_CurKeySet.BrandName = e.AddedItems[0].ToString();
 
-                comModel.ItemsSource = (App.m_Database.GetModelNameCollection1(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, true, m_CurKeySet.CommProtal));
+                comModel.ItemsSource = (App.m_Database.GetModelSourceCollection(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, true, m_CurKeySet.CommProtal));
                 comModel.DisplayMemberPath = "ModelName";
                  comModel.SelectedValuePath="UploadInfo";
             }
@@ -380,7 +380,7 @@ namespace Torbetor
                     comModel.SelectedIndex = 0;
                     if (comDevice.SelectedIndex > 1 && comBrand.SelectedIndex > 1)
                     {
-                        comModel.ItemsSource = App.m_Database.GetModelNameCollection1(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, true, m_CurKeySet.CommProtal);
+                        comModel.ItemsSource = App.m_Database.GetModelSourceCollection(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, true, m_CurKeySet.CommProtal);
                         comModel.DisplayMemberPath = "ModelName";
                         comModel.SelectedValuePath = "UploadInfo";
                     }

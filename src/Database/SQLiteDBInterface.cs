@@ -42,9 +42,9 @@ namespace Torbetor.Database
         /// <param name = "keySetItem">共享数据</param>
         /// <param name = "strDB">共享数据地址</param>
         /// <returns>返回插入状态</returns>
-        public static int ParseInsertToSharedDB(KeySetItem keySetItem, string strDB)
+        public static int InsertToSharedDB(KeySetItem keySetItem, string strDB)
         {
-            return ParseInsertToSharedSQLiteDB(keySetItem, strDB);
+            return InsertToSharedSQLiteDB(keySetItem, strDB);
         }
         /// <summary>
         /// 删除共享数据库中所有数据
@@ -80,16 +80,16 @@ namespace Torbetor.Database
         /// <returns>控制字典表ObservableCollection</returns>
         public static ObservableCollection<KeySetItem> LoadDataFromDB()
         {
-            return LoadStandDataFromSqliteDB();
+            return LoadDataFromSQLiteDB();
         }
         /// <summary>
         /// 删除用户自定义操作
         /// </summary>
         /// <param name="strConditionQuery">删除条件</param>
         /// <returns>删除影响行数</returns>
-        public static int DeleteUserCollectionFromeDB(string[] strConditionQuery, string db = connStringUserSQL)
+        public static int DeleteUserCollectionFromDB(string[] strConditionQuery, string db = connStringUserSQL)
         {
-            return DeleteUserCollectionFromeSQLiteDB(strConditionQuery, db);
+            return DeleteUserCollectionFromSQLiteDB(strConditionQuery, db);
         }
 
         #region SQLiteDB
@@ -110,7 +110,7 @@ namespace Torbetor.Database
             string connStringUserSQL = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
             string connStringSharedSQL = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/share_db.db3";
 
-            string GetDataSQL = string.Empty;
+            string connStringSQL = string.Empty;
             string strControlType = type.ToString();
             if ((type == ControlType.RS232))
             {
@@ -120,18 +120,18 @@ namespace Torbetor.Database
             {
                 if (bIsShared)
                 {
-                    GetDataSQL = connStringSharedSQL;
+                    connStringSQL = connStringSharedSQL;
                 }
                 else
                 {
-                    GetDataSQL = connStringUserSQL;
+                    connStringSQL = connStringUserSQL;
                 }
             }
             else
             {
-                GetDataSQL = connStringStandSQL;
+                connStringSQL = connStringStandSQL;
             }
-            SQLiteConnection m_dbConnection = new SQLiteConnection(GetDataSQL);
+            SQLiteConnection m_dbConnection = new SQLiteConnection(connStringSQL);
             try
             {
                 m_dbConnection.Open();
@@ -235,7 +235,7 @@ namespace Torbetor.Database
         /// 从SQLite数据库中加载标准操作数据
         /// </summary>
         /// <returns>返回数据集合</returns>
-        private static ObservableCollection<KeySetItem> LoadStandDataFromSqliteDB()
+        private static ObservableCollection<KeySetItem> LoadDataFromSQLiteDB()
         {
             ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
 
@@ -451,9 +451,6 @@ namespace Torbetor.Database
 
             int iNewId = 0;
 
-            ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
-
-            string connStringStandSQL = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/stand_db.db3";
             db = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
 
             SQLiteConnection m_dbUserConnection = new SQLiteConnection(db);
@@ -461,14 +458,14 @@ namespace Torbetor.Database
 
             try
             {
-                string strTType = "RS-232";
+                string strControlType = "RS-232";
                 if (keySetItem.CommProtal == ControlType.IR)
                 {
-                    strTType = "IR";
+                    strControlType = "IR";
                 }
                 if (keySetItem.CommProtal == ControlType.DC12V)
                 {
-                    strTType = "DC12V";
+                    strControlType = "DC12V";
                 }
 
                 using (SQLiteCommand command = new SQLiteCommand(string.Format("INSERT INTO ControlInfo(TypeName, BrandNam, ModelName, Control, FunctionName, ControlCode, SerialConfig) \r\n                                  VALUES(@DType, @BrName,@ModName,@ConType,@FuncType,@conCode,@SportCfg)"), m_dbUserConnection))
@@ -477,7 +474,7 @@ namespace Torbetor.Database
                     command.Parameters.AddWithValue("DType", keySetItem.DeviceType);
                     command.Parameters.AddWithValue("BrName", keySetItem.BrandName);
                     command.Parameters.AddWithValue("ModName", keySetItem.ModelName);
-                    command.Parameters.AddWithValue("ConType", strTType);
+                    command.Parameters.AddWithValue("ConType", strControlType);
                     command.Parameters.AddWithValue("FuncType", keySetItem.FunctionType);
                     command.Parameters.AddWithValue("conCode", keySetItem.ControlCode);
                     command.Parameters.AddWithValue("SportCfg", keySetItem.SerialPortCfg);
@@ -502,32 +499,31 @@ namespace Torbetor.Database
         /// <param name = "keySetItem">共享数据</param>
         /// <param name = "strDB">共享数据地址</param>
         /// <returns>插入状态</returns>
-        private static int ParseInsertToSharedSQLiteDB(KeySetItem keySetItem, string strDB)
+        private static int InsertToSharedSQLiteDB(KeySetItem keySetItem, string strDB)
         {
             int iNewId = 0;
-            ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
 
-            SQLiteConnection m_dbUserConnection = new SQLiteConnection("data source=" + System.Windows.Forms.Application.StartupPath + strDB);
-            m_dbUserConnection.Open();
+            SQLiteConnection m_dbSharedConnection = new SQLiteConnection("data source=" + System.Windows.Forms.Application.StartupPath + strDB);
+            m_dbSharedConnection.Open();
 
             try
             {
-                string strTType = "RS-232";
+                string strControlType = "RS-232";
                 if (keySetItem.CommProtal == ControlType.IR)
                 {
-                    strTType = "IR";
+                    strControlType = "IR";
                 }
                 if (keySetItem.CommProtal == ControlType.DC12V)
                 {
-                    strTType = "DC12V";
+                    strControlType = "DC12V";
                 }
 
-                using (SQLiteCommand command = new SQLiteCommand(string.Format("INSERT INTO ControlInfo(TypeName, BrandNam, ModelName, Control, FunctionName, ControlCode, SerialConfig,UploadInfo,UploadIP) \r\n                                  VALUES(@DType, @BrName,@ModName,@ConType,@FuncType,@conCode,@SportCfg,@UploadInfo,@UploadIP)"), m_dbUserConnection))
+                using (SQLiteCommand command = new SQLiteCommand(string.Format("INSERT INTO ControlInfo(TypeName, BrandNam, ModelName, Control, FunctionName, ControlCode, SerialConfig,UploadInfo,UploadIP) \r\n                                  VALUES(@DType, @BrName,@ModName,@ConType,@FuncType,@conCode,@SportCfg,@UploadInfo,@UploadIP)"), m_dbSharedConnection))
                 {
                     command.Parameters.AddWithValue("DType", keySetItem.DeviceType);
                     command.Parameters.AddWithValue("BrName", keySetItem.BrandName);
                     command.Parameters.AddWithValue("ModName", keySetItem.ModelName);
-                    command.Parameters.AddWithValue("ConType", strTType);
+                    command.Parameters.AddWithValue("ConType", strControlType);
                     command.Parameters.AddWithValue("FuncType", keySetItem.FunctionType);
                     command.Parameters.AddWithValue("conCode", keySetItem.ControlCode);
                     command.Parameters.AddWithValue("SportCfg", keySetItem.SerialPortCfg);
@@ -535,7 +531,7 @@ namespace Torbetor.Database
                     command.Parameters.AddWithValue("UploadIP", keySetItem.UpLoadIP);
                     command.ExecuteNonQuery();
                 }
-                iNewId = (int)m_dbUserConnection.LastInsertRowId;
+                iNewId = (int)m_dbSharedConnection.LastInsertRowId;
             }
             catch (Exception)
             {
@@ -543,7 +539,7 @@ namespace Torbetor.Database
             }
             finally
             {
-                m_dbUserConnection.Close();
+                m_dbSharedConnection.Close();
             }
 
             return iNewId;
@@ -555,18 +551,18 @@ namespace Torbetor.Database
         /// <returns>重建后状态</returns>
         private static int DeleteAllInSharedSQLiteDB(string strDB)
         {
-            int iNewId = 0;
+            int iResult = 0;
 
-            SQLiteConnection m_dbUserConnection = new SQLiteConnection("data source=" + System.Windows.Forms.Application.StartupPath + strDB);
+            SQLiteConnection m_dbSharedConnection = new SQLiteConnection("data source=" + System.Windows.Forms.Application.StartupPath + strDB);
 
-            m_dbUserConnection.Open();
-            SQLiteTransaction trans = m_dbUserConnection.BeginTransaction();
+            m_dbSharedConnection.Open();
+            SQLiteTransaction trans = m_dbSharedConnection.BeginTransaction();
 
             try
             {
-                using (SQLiteCommand command = new SQLiteCommand(string.Format("DROP TABLE ControlInfo"), m_dbUserConnection))
+                using (SQLiteCommand command = new SQLiteCommand(string.Format("DROP TABLE ControlInfo"), m_dbSharedConnection))
                 {
-                    iNewId = command.ExecuteNonQuery();
+                    iResult = command.ExecuteNonQuery();
                 }
                 trans.Commit();
             }
@@ -574,26 +570,26 @@ namespace Torbetor.Database
             {
                 trans.Rollback();
             }
-            SQLiteTransaction trans1 = m_dbUserConnection.BeginTransaction();
+            SQLiteTransaction transCreate = m_dbSharedConnection.BeginTransaction();
             try
             {
-                using (SQLiteCommand command = new SQLiteCommand("CREATE TABLE ControlInfo([Id] INTEGER PRIMARY KEY,[TypeName] NVARCHAR(100) NOT NULL,[BrandNam] NVARCHAR(100) NOT NULL,[ModelName] NVARCHAR(100) NOT NULL,[Control] NVARCHAR(16) NOT NULL,[FunctionName] NVARCHAR(100) NOT NULL,[ControlCode] NVARCHAR(2048) NOT NULL,[SerialConfig] NVARCHAR(64),[UploadInfo] NVARCHAR(100),[UploadIP] NVARCHAR(100))", m_dbUserConnection))
+                using (SQLiteCommand command = new SQLiteCommand("CREATE TABLE ControlInfo([Id] INTEGER PRIMARY KEY,[TypeName] NVARCHAR(100) NOT NULL,[BrandNam] NVARCHAR(100) NOT NULL,[ModelName] NVARCHAR(100) NOT NULL,[Control] NVARCHAR(16) NOT NULL,[FunctionName] NVARCHAR(100) NOT NULL,[ControlCode] NVARCHAR(2048) NOT NULL,[SerialConfig] NVARCHAR(64),[UploadInfo] NVARCHAR(100),[UploadIP] NVARCHAR(100))", m_dbSharedConnection))
                 {
-                    iNewId = command.ExecuteNonQuery();
+                    iResult = command.ExecuteNonQuery();
                 }
 
-                trans1.Commit();
+                transCreate.Commit();
             }
             catch (Exception)
             {
-                trans1.Rollback();
+                transCreate.Rollback();
             }
             finally
             {
-                m_dbUserConnection.Close();
+                m_dbSharedConnection.Close();
             }
 
-            return iNewId;
+            return iResult;
         }
         /// <summary>
         /// 组合分类共享数据IP和地址
@@ -604,15 +600,15 @@ namespace Torbetor.Database
         {
             ObservableCollection<string> UploadList = new ObservableCollection<string>();
 
-            SQLiteConnection m_dbUserConnection = new SQLiteConnection("data source=" + System.Windows.Forms.Application.StartupPath + "./dat/share_db.db3");
-            m_dbUserConnection.Open();
-            SQLiteTransaction trans = m_dbUserConnection.BeginTransaction();
+            SQLiteConnection m_dbSharedConnection = new SQLiteConnection("data source=" + System.Windows.Forms.Application.StartupPath + "./dat/share_db.db3");
+            m_dbSharedConnection.Open();
+            SQLiteTransaction trans = m_dbSharedConnection.BeginTransaction();
             try
             {
                 if ("Unknown" != SQLParam[3])
                 {
                     using (SQLiteCommand command = new SQLiteCommand(string.Format(@"SELECT UploadInfo,UploadIP FROM ControlInfo  WHERE TypeName=@DType AND  BrandNam= @BrName
-                                                        AND ModelName=@ModName AND Control=@ConType GROUP BY UploadInfo,UploadIP"), m_dbUserConnection))
+                                                        AND ModelName=@ModName AND Control=@ConType GROUP BY UploadInfo,UploadIP"), m_dbSharedConnection))
                     {
 
                         command.Parameters.AddWithValue("DType", SQLParam[0]);
@@ -624,10 +620,10 @@ namespace Torbetor.Database
                         {
                             while (reader.Read())
                             {
-                                string strTemp = string.Empty;
-                                strTemp = reader.GetString(0);
-                                strTemp = strTemp + "," + reader.GetString(1);
-                                UploadList.Add(strTemp);
+                                string strUploadInfoIP = string.Empty;
+                                strUploadInfoIP = reader.GetString(0);
+                                strUploadInfoIP = strUploadInfoIP + "," + reader.GetString(1);
+                                UploadList.Add(strUploadInfoIP);
                             }
                         }
                     }
@@ -635,7 +631,7 @@ namespace Torbetor.Database
                 else
                 {
                     using (SQLiteCommand command = new SQLiteCommand(string.Format(@"SELECT UploadInfo,UploadIP FROM ControlInfo  WHERE TypeName=@DType AND  BrandNam= @BrName
-                                                        AND ModelName=@ModName GROUP BY UploadInfo,UploadIP"), m_dbUserConnection))
+                                                        AND ModelName=@ModName GROUP BY UploadInfo,UploadIP"), m_dbSharedConnection))
                     {
 
                         command.Parameters.AddWithValue("DType", SQLParam[0]);
@@ -646,10 +642,10 @@ namespace Torbetor.Database
                         {
                             while (reader.Read())
                             {
-                                string strTemp = string.Empty;
-                                strTemp = reader.GetString(0);
-                                strTemp = strTemp + "," + reader.GetString(1);
-                                UploadList.Add(strTemp);
+                                string strUploadInfoIP = string.Empty;
+                                strUploadInfoIP = reader.GetString(0);
+                                strUploadInfoIP = strUploadInfoIP + "," + reader.GetString(1);
+                                UploadList.Add(strUploadInfoIP);
                             }
                         }
                     }
@@ -663,7 +659,7 @@ namespace Torbetor.Database
             }
             finally
             {
-                m_dbUserConnection.Close();
+                m_dbSharedConnection.Close();
             }
             return UploadList;
         }
@@ -675,9 +671,7 @@ namespace Torbetor.Database
         /// <param name="serialcfg">串口参数</param>
         private static void UpdateUserCollectionToSQLiteDB(int Id, string code, string serialcfg)
         {
-            ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
 
-            string connStringStandSQL = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/stand_db.db3";
             SQLiteConnection m_dbUserConnection = new SQLiteConnection("data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3");
             m_dbUserConnection.Open();
 
@@ -707,10 +701,9 @@ namespace Torbetor.Database
         /// </summary>
         /// <param name="strConditionQuery">删除条件</param>
         /// <returns>返回影响行数信息</returns>
-        private static int DeleteUserCollectionFromeSQLiteDB(string[] strConditionQuery, string db = connStringUserSQL)
+        private static int DeleteUserCollectionFromSQLiteDB(string[] strConditionQuery, string db = connStringUserSQL)
         {
             String[] TableKeyName = { "TypeName", "BrandNam", "ModelName", "Control", "FunctionName", "ControlCode", "SerialConfig" };
-            ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
             db = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
             SQLiteConnection m_dbUserConnection = new SQLiteConnection(db);
             m_dbUserConnection.Open();
@@ -731,7 +724,7 @@ namespace Torbetor.Database
                             sql += " and ";
                         }
                         iConditionCount = iConditionCount + 1;
-                        sql = sql + TableKeyName[i].ToString() + "=@Condition" + i.ToString();
+                        sql = sql + TableKeyName[i] + "=@Condition" + i.ToString();
                     }
                 }
                 using (SQLiteCommand command = new SQLiteCommand(sql, m_dbUserConnection))
@@ -761,12 +754,12 @@ namespace Torbetor.Database
             return Result;
         }
         #endregion
-        #region SQLiteCE
+        #region SQLServerCE
         /// <summary>
         /// 从SQLServerCE数据库中加载标准操作数据
         /// </summary>
         /// <returns>返回数据集合</returns>
-        private static ObservableCollection<KeySetItem> LoadStandDataFromDB()
+        private static ObservableCollection<KeySetItem> LoadDataFromSQLDB()
         {
             ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
 
@@ -960,7 +953,7 @@ namespace Torbetor.Database
             string connStringUserSQL = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
             string connStringSharedSQL = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/share_db.db3";
 
-            string GetDataSQL = string.Empty;
+            string connStringSQL = string.Empty;
             string strControlType = type.ToString();
             if ((type == ControlType.RS232))
             {
@@ -970,18 +963,18 @@ namespace Torbetor.Database
             {
                 if (bIsShared)
                 {
-                    GetDataSQL = connStringSharedSQL;
+                    connStringSQL = connStringSharedSQL;
                 }
                 else
                 {
-                    GetDataSQL = connStringUserSQL;
+                    connStringSQL = connStringUserSQL;
                 }
             }
             else
             {
-                GetDataSQL = connStringStandSQL;
+                connStringSQL = connStringStandSQL;
             }
-            SqlCeConnection m_dbConnection = new SqlCeConnection(GetDataSQL);
+            SqlCeConnection m_dbConnection = new SqlCeConnection(connStringSQL);
             try
             {
                 m_dbConnection.Open();
@@ -1052,9 +1045,6 @@ namespace Torbetor.Database
         {
             int iNewId = 0;
 
-            ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
-
-            string connStringStandSQL = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/stand_db.db3";
             db = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
 
             SqlCeConnection m_dbUserConnection = new SqlCeConnection(db);
@@ -1063,14 +1053,14 @@ namespace Torbetor.Database
 
             try
             {
-                string strTType = "RS-232";
+                string strControlType = "RS-232";
                 if (keySetItem.CommProtal == ControlType.IR)
                 {
-                    strTType = "IR";
+                    strControlType = "IR";
                 }
                 if (keySetItem.CommProtal == ControlType.DC12V)
                 {
-                    strTType = "DC12V";
+                    strControlType = "DC12V";
                 }
 
                 using (SqlCeCommand command = new SqlCeCommand(string.Format("INSERT INTO ControlInfo(TypeName, BrandNam, ModelName, Control, FunctionName, ControlCode, SerialConfig) \r\n                                  VALUES(@DType, @BrName,@ModName,@ConType,@FuncType,@conCode,@SportCfg)"), m_dbUserConnection))
@@ -1079,7 +1069,7 @@ namespace Torbetor.Database
                     command.Parameters.Add("DType", keySetItem.DeviceType);
                     command.Parameters.Add("BrName", keySetItem.BrandName);
                     command.Parameters.Add("ModName", keySetItem.ModelName);
-                    command.Parameters.Add("ConType", strTType);
+                    command.Parameters.Add("ConType", strControlType);
                     command.Parameters.Add("FuncType", keySetItem.FunctionType);
                     command.Parameters.Add("conCode", keySetItem.ControlCode);
                     command.Parameters.Add("SportCfg", keySetItem.SerialPortCfg);
@@ -1113,35 +1103,34 @@ namespace Torbetor.Database
         /// <param name = "keySetItem">KeySetItem</param>
         /// <param name = "strDB">共享数据库地址</param>
         /// <returns>插入状态</returns>
-        private static int ParseInsertToSharedSQLDB(KeySetItem keySetItem, string strDB)
+        private static int InsertToSharedSQLDB(KeySetItem keySetItem, string strDB)
         {
             int iNewId = 0;
-            ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
 
-            SqlCeConnection m_dbUserConnection = new SqlCeConnection("data source=" + System.Windows.Forms.Application.StartupPath + strDB);
+            SqlCeConnection m_dbSharedConnection = new SqlCeConnection("data source=" + System.Windows.Forms.Application.StartupPath + strDB);
 
-            m_dbUserConnection.Open();
+            m_dbSharedConnection.Open();
 
-            SqlCeTransaction trans = m_dbUserConnection.BeginTransaction();
+            SqlCeTransaction trans = m_dbSharedConnection.BeginTransaction();
 
             try
             {
-                string strTType = "RS-232";
+                string strControlType = "RS-232";
                 if (keySetItem.CommProtal == ControlType.IR)
                 {
-                    strTType = "IR";
+                    strControlType = "IR";
                 }
                 if (keySetItem.CommProtal == ControlType.DC12V)
                 {
-                    strTType = "DC12V";
+                    strControlType = "DC12V";
                 }
 
-                using (SqlCeCommand command = new SqlCeCommand(string.Format("INSERT INTO ControlInfo(TypeName, BrandNam, ModelName, Control, FunctionName, ControlCode, SerialConfig,UploadInfo,UploadIP) \r\n                                  VALUES(@DType, @BrName,@ModName,@ConType,@FuncType,@conCode,@SportCfg,@UploadInfo,@UploadIP)"), m_dbUserConnection))
+                using (SqlCeCommand command = new SqlCeCommand(string.Format("INSERT INTO ControlInfo(TypeName, BrandNam, ModelName, Control, FunctionName, ControlCode, SerialConfig,UploadInfo,UploadIP) \r\n                                  VALUES(@DType, @BrName,@ModName,@ConType,@FuncType,@conCode,@SportCfg,@UploadInfo,@UploadIP)"), m_dbSharedConnection))
                 {
                     command.Parameters.Add("DType", keySetItem.DeviceType);
                     command.Parameters.Add("BrName", keySetItem.BrandName);
                     command.Parameters.Add("ModName", keySetItem.ModelName);
-                    command.Parameters.Add("ConType", strTType);
+                    command.Parameters.Add("ConType", strControlType);
                     command.Parameters.Add("FuncType", keySetItem.FunctionType);
                     command.Parameters.Add("conCode", keySetItem.ControlCode);
                     command.Parameters.Add("SportCfg", keySetItem.SerialPortCfg);
@@ -1149,7 +1138,7 @@ namespace Torbetor.Database
                     command.Parameters.Add("UploadIP", keySetItem.UpLoadIP);
                     command.ExecuteNonQuery();
                 }
-                using (SqlCeCommand command = new SqlCeCommand("SELECT @@IDENTITY", m_dbUserConnection))
+                using (SqlCeCommand command = new SqlCeCommand("SELECT @@IDENTITY", m_dbSharedConnection))
                 {
                     using (SqlCeDataReader reader = command.ExecuteReader())
                     {
@@ -1165,7 +1154,7 @@ namespace Torbetor.Database
             }
             finally
             {
-                m_dbUserConnection.Close();
+                m_dbSharedConnection.Close();
             }
             return iNewId;
         }
@@ -1176,40 +1165,40 @@ namespace Torbetor.Database
         /// <returns>重建后状态</returns>
         private static int DeleteAllInSharedSQLDB(string strDB)
         {
-            int iNewId = 0;
+            int iResult = 0;
 
-            SqlCeConnection m_dbUserConnection = new SqlCeConnection("data source=" + System.Windows.Forms.Application.StartupPath + strDB);
+            SqlCeConnection m_dbSharedConnection = new SqlCeConnection("data source=" + System.Windows.Forms.Application.StartupPath + strDB);
 
-            m_dbUserConnection.Open();
-            SqlCeTransaction trans = m_dbUserConnection.BeginTransaction();
+            m_dbSharedConnection.Open();
+            SqlCeTransaction trans = m_dbSharedConnection.BeginTransaction();
             try{
-            using (SqlCeCommand command = new SqlCeCommand(string.Format("DELETE ControlInfo"), m_dbUserConnection))
+            using (SqlCeCommand command = new SqlCeCommand(string.Format("DELETE ControlInfo"), m_dbSharedConnection))
             {
-            	iNewId = command.ExecuteNonQuery();
+            	iResult = command.ExecuteNonQuery();
             }
             trans.Commit();
             }
             catch(Exception exDelete){
             trans.Rollback();
             }
-            SqlCeTransaction trans1 = m_dbUserConnection.BeginTransaction();
+            SqlCeTransaction transAlter = m_dbSharedConnection.BeginTransaction();
             try{
-            using (SqlCeCommand command = new SqlCeCommand("ALTER TABLE [ControlInfo] ALTER COLUMN [Id] IDENTITY (1,1)", m_dbUserConnection))
+            using (SqlCeCommand command = new SqlCeCommand("ALTER TABLE [ControlInfo] ALTER COLUMN [Id] IDENTITY (1,1)", m_dbSharedConnection))
             {
-            	iNewId = command.ExecuteNonQuery();
+            	iResult = command.ExecuteNonQuery();
             }
             
            
-            trans1.Commit();
+            transAlter.Commit();
             }catch(Exception exAlter)
             {
-            trans1.Rollback();
+            transAlter.Rollback();
             }
             finally{
-            m_dbUserConnection.Close();
+            m_dbSharedConnection.Close();
             }
 
-            return iNewId;
+            return iResult;
         }
         /// <summary>
         /// 组合分类共享数据IP和地址
@@ -1220,15 +1209,15 @@ namespace Torbetor.Database
         {
             ObservableCollection<string> UploadList = new ObservableCollection<string>();
 
-            SqlCeConnection m_dbUserConnection = new SqlCeConnection("data source=" + System.Windows.Forms.Application.StartupPath + "./dat/share_db.db3");
-            m_dbUserConnection.Open();
-            SqlCeTransaction trans = m_dbUserConnection.BeginTransaction();
+            SqlCeConnection m_dbSharedConnection = new SqlCeConnection("data source=" + System.Windows.Forms.Application.StartupPath + "./dat/share_db.db3");
+            m_dbSharedConnection.Open();
+            SqlCeTransaction trans = m_dbSharedConnection.BeginTransaction();
             try
             {
                 if ("Unknown" != SQLParam[3])
                 {
                     using (SqlCeCommand command = new SqlCeCommand(string.Format(@"SELECT UploadInfo,UploadIP FROM ControlInfo  WHERE TypeName=@DType AND  BrandNam= @BrName
-                                                        AND ModelName=@ModName AND Control=@ConType GROUP BY UploadInfo,UploadIP"), m_dbUserConnection))
+                                                        AND ModelName=@ModName AND Control=@ConType GROUP BY UploadInfo,UploadIP"), m_dbSharedConnection))
                     {
 
                         command.Parameters.Add("DType", SQLParam[0]);
@@ -1240,10 +1229,10 @@ namespace Torbetor.Database
                         {
                             while (reader.Read())
                             {
-                                string strTemp = string.Empty;
-                                strTemp = reader.GetString(0);
-                                strTemp = strTemp + @"," + reader.GetString(1);
-                                UploadList.Add(strTemp);
+                                string strUploadInfoIP = string.Empty;
+                                strUploadInfoIP = reader.GetString(0);
+                                strUploadInfoIP = strUploadInfoIP + @"," + reader.GetString(1);
+                                UploadList.Add(strUploadInfoIP);
                             }
                         }
                     }
@@ -1251,7 +1240,7 @@ namespace Torbetor.Database
                 else
                 {
                     using (SqlCeCommand command = new SqlCeCommand(string.Format(@"SELECT UploadInfo,UploadIP FROM ControlInfo  WHERE TypeName=@DType AND  BrandNam= @BrName
-                                                        AND ModelName=@ModName GROUP BY UploadInfo,UploadIP"), m_dbUserConnection))
+                                                        AND ModelName=@ModName GROUP BY UploadInfo,UploadIP"), m_dbSharedConnection))
                     {
 
                         command.Parameters.Add("DType", SQLParam[0]);
@@ -1262,10 +1251,10 @@ namespace Torbetor.Database
                         {
                             while (reader.Read())
                             {
-                                string strTemp = string.Empty;
-                                strTemp = reader.GetString(0);
-                                strTemp = strTemp + @"," + reader.GetString(1);
-                                UploadList.Add(strTemp);
+                                string strUploadInfoIP = string.Empty;
+                                strUploadInfoIP = reader.GetString(0);
+                                strUploadInfoIP = strUploadInfoIP + @"," + reader.GetString(1);
+                                UploadList.Add(strUploadInfoIP);
                             }
                         }
                     }
@@ -1278,7 +1267,7 @@ namespace Torbetor.Database
             }
             finally
             {
-                m_dbUserConnection.Close();
+                m_dbSharedConnection.Close();
             }
             return UploadList;
         }
@@ -1290,9 +1279,7 @@ namespace Torbetor.Database
         /// <param name="serialcfg">串口参数</param>
         private static void UpdateUserCollectionToSQLDB(int Id, string code, string serialcfg)
         {
-            ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
 
-            string connStringStandSQL = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/stand_db.db3";
             SqlCeConnection m_dbUserConnection = new SqlCeConnection("data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3");
             m_dbUserConnection.Open();
 
@@ -1322,10 +1309,9 @@ namespace Torbetor.Database
         /// </summary>
         /// <param name="strConditionQuery">删除条件</param>
         /// <returns>返回影响行数信息</returns>
-        private static int DeleteUserCollectionFromeSQLDB(string[] strConditionQuery, string db = connStringUserSQL)
+        private static int DeleteUserCollectionFromSQLDB(string[] strConditionQuery, string db = connStringUserSQL)
         {
             String[] TableKeyName = { "TypeName", "BrandNam", "ModelName", "Control", "FunctionName", "ControlCode", "SerialConfig" };
-            ObservableCollection<KeySetItem> KeyInfoList = new ObservableCollection<KeySetItem>();
             db = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
             SqlCeConnection m_dbUserConnection = new SqlCeConnection(db);
             m_dbUserConnection.Open();
@@ -1346,7 +1332,7 @@ namespace Torbetor.Database
                             sql += " and ";
                         }
                         iConditionCount = iConditionCount + 1;
-                        sql = sql + TableKeyName[i].ToString() + "=@Condition" + i.ToString();
+                        sql = sql + TableKeyName[i] + "=@Condition" + i.ToString();
                     }
                 }
                 using (SqlCeCommand command = new SqlCeCommand(sql, m_dbUserConnection))

@@ -60,7 +60,7 @@ namespace Torbetor
                     if (m_CurKeySet.BrandName.Length > 0)
                     {
                         this.comBrand.Text = keySet.BrandName;
-                        comModel.ItemsSource = App.m_Database.GetModelNameCollection1(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, false,Torbetor.Common.ControlType.RS232);
+                        comModel.ItemsSource = App.m_Database.GetModelSourceCollection(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, false,Torbetor.Common.ControlType.RS232);
                         this.comModel.DisplayMemberPath = "ModelName";
                         this.comModel.SelectedValuePath = "UploadInfo"; 
                         if (m_CurKeySet.ModelName.Length > 0)
@@ -80,7 +80,7 @@ namespace Torbetor
                     if (m_CurKeySet.BrandName.Length > 0)
                     {
                         this.comBrandIR.Text = keySet.BrandName;
-                        comModelIR.ItemsSource = App.m_Database.GetModelNameCollection1(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, false, Torbetor.Common.ControlType.IR);
+                        comModelIR.ItemsSource = App.m_Database.GetModelSourceCollection(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, false, Torbetor.Common.ControlType.IR);
                         this.comModelIR.DisplayMemberPath = "ModelName";
                         this.comModelIR.SelectedValuePath = "UploadInfo"; 
                         if (m_CurKeySet.ModelName.Length > 0)
@@ -99,7 +99,7 @@ namespace Torbetor
                     if (m_CurKeySet.BrandName.Length > 0)
                     {
                         this.comBrandIR.Text = keySet.BrandName;
-                        comModelIR.ItemsSource = App.m_Database.GetModelNameCollection1(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, false, Torbetor.Common.ControlType.DC12V);
+                        comModelIR.ItemsSource = App.m_Database.GetModelSourceCollection(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, false, Torbetor.Common.ControlType.DC12V);
                         this.comModelIR.DisplayMemberPath = "ModelName";
                         this.comModelIR.SelectedValuePath = "UploadInfo";
                         if (m_CurKeySet.ModelName.Length > 0)
@@ -206,7 +206,7 @@ namespace Torbetor
                 if (e.AddedItems.Count > 0)
                 {
                     this.m_CurKeySet.BrandName = e.AddedItems[0].ToString();
-                    this.comModel.ItemsSource = App.m_Database.GetModelNameCollection1(this.m_CurKeySet.DeviceType, this.m_CurKeySet.BrandName, false, Torbetor.Common.ControlType.No_Use);
+                    this.comModel.ItemsSource = App.m_Database.GetModelSourceCollection(this.m_CurKeySet.DeviceType, this.m_CurKeySet.BrandName, false, Torbetor.Common.ControlType.No_Use);
                     this.comModel.DisplayMemberPath = "ModelName";
                     this.comModel.SelectedValuePath = "UploadInfo";
                 }
@@ -342,12 +342,12 @@ namespace Torbetor
                     {
                         if (this.m_CurKeySet.CommProtal == Torbetor.Common.ControlType.DC12V)
                         {
-                            this.comModelIR.ItemsSource = App.m_Database.GetModelNameCollection1(this.m_CurKeySet.DeviceType, this.m_CurKeySet.BrandName,false, Torbetor.Common.ControlType.DC12V);
+                            this.comModelIR.ItemsSource = App.m_Database.GetModelSourceCollection(this.m_CurKeySet.DeviceType, this.m_CurKeySet.BrandName,false, Torbetor.Common.ControlType.DC12V);
 
                         }
                         else
                         {
-                            this.comModelIR.ItemsSource = App.m_Database.GetModelNameCollection1(this.m_CurKeySet.DeviceType, this.m_CurKeySet.BrandName, false,Torbetor.Common.ControlType.IR);
+                            this.comModelIR.ItemsSource = App.m_Database.GetModelSourceCollection(this.m_CurKeySet.DeviceType, this.m_CurKeySet.BrandName, false,Torbetor.Common.ControlType.IR);
                         }
                         this.comModelIR.DisplayMemberPath = "ModelName";
                         this.comModelIR.SelectedValuePath = "UploadInfo";

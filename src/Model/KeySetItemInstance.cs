@@ -44,7 +44,7 @@ namespace Torbetor.Model {
         /// 获取数据库中设备类型集合
         /// </summary>
         /// <returns></returns>
-        public ObservableCollection<String> GetDeviceTypeCollection(bool bInsertAddNew = true, ControlType protocol = (ControlType)(-1)) {
+        public ObservableCollection<String> GetDeviceTypeCollection(bool bInsertAddNew = true, ControlType protocol = ControlType.No_Use) {
 
             ObservableCollection<String> myCollection = new ObservableCollection<String>();
 
@@ -96,7 +96,7 @@ namespace Torbetor.Model {
             if (protocol == ControlType.Unknown) {
                 return true;
             }
-            if (protocol == (ControlType)(-1)) {
+            if (protocol == ControlType.No_Use) {
                 return true;
             }
 
@@ -157,7 +157,7 @@ namespace Torbetor.Model {
         /// <param name="device"></param>
         /// <param name="brand"></param>
         /// <returns></returns>
-        public ObservableCollection<String> GetModelNameCollection(string device, string brand, bool bInsertAddNew = true, ControlType protocol = (ControlType)(-1)) {
+        public ObservableCollection<String> GetModelNameCollection(string device, string brand, bool bInsertAddNew = true, ControlType protocol = ControlType.No_Use) {
 
             ObservableCollection<String> myCollection = new ObservableCollection<String>();
 
@@ -179,15 +179,15 @@ namespace Torbetor.Model {
         }
 
         /// <summary>
-        /// 获取数据库中型号集合(by device and brand) (temp method for sharing)
+        /// 获取数据库中型号集合(by device and brand)
         /// </summary>
         /// <param name="device"></param>
         /// <param name="brand"></param>
         /// <returns></returns>
-        public ObservableCollection<ModelSource> GetModelNameCollection1(string device, string brand, bool bInsertAddNew = true, ControlType protocol = (ControlType)(-1)) {
+        public ObservableCollection<ModelSource> GetModelSourceCollection(string device, string brand, bool bInsertAddNew = true, ControlType protocol = ControlType.No_Use) {
             ObservableCollection<ModelSource> myCollection = new ObservableCollection<ModelSource>();
             string strProtocol = string.Empty;
-            if (protocol == ControlType.Unknown || protocol == (ControlType)(-1)) {
+            if (protocol == ControlType.Unknown || protocol == ControlType.No_Use) {
                 strProtocol = "Unknown";
             }
             else if (protocol == ControlType.RS232) {
@@ -216,9 +216,8 @@ namespace Torbetor.Model {
                 
                 if (lstModelNameShared.Any()) {
                     foreach (var str in lstModelNameShared) {
-                        ObservableCollection<String> lstShare = new ObservableCollection<string>();
                         string[] strSelectParam = { device, brand, str.ToString(), strProtocol };
-                        lstShare = GroupbyGetSameModelName(strSelectParam);
+                        ObservableCollection<String> lstShare = GetSharedUploadInfoCollection(strSelectParam);
                         if (0 < lstShare.Count()) {
                             int i = lstShare.Count();
                             for (int j = 0; j < i; j++) {
@@ -250,7 +249,7 @@ namespace Torbetor.Model {
         /// <param name="model"></param>
         /// <param name="func"></param>
         /// <returns></returns>
-        public ObservableCollection<String> GetFunctionCollection(string device, string brand, string model, ControlType protocol = (ControlType)(-1), bool bInsertAddNew = true, bool? bIsRS232 = null) {
+        public ObservableCollection<String> GetFunctionCollection(string device, string brand, string model, ControlType protocol = ControlType.No_Use, bool bInsertAddNew = true, bool? bIsRS232 = null) {
 
             ObservableCollection<String> myCollection = new ObservableCollection<String>();
 
@@ -274,7 +273,7 @@ namespace Torbetor.Model {
             return myCollection;
         }
 
-        public ObservableCollection<String> GetFunctionCollection_share(string device, string brand, string model, ControlType protocol = (ControlType)(-1), string strUploadInfo = "", string strUploadIP = "", 
+        public ObservableCollection<String> GetFunctionCollection_share(string device, string brand, string model, ControlType protocol = ControlType.No_Use, string strUploadInfo = "", string strUploadIP = "", 
                                                                          bool bIsShared = false, bool bInsertAddNew = true, bool? bIsRS232 = null) {
             
             if (strUploadInfo != "" && strUploadIP != "")
@@ -310,7 +309,7 @@ namespace Torbetor.Model {
         /// <param name="control"></param>
         /// <param name="device"></param>
         /// <returns></returns>
-        public ObservableCollection<String> GetBrandNameCollection(string device, bool bInsertAddNew = true, ControlType protocol = (ControlType)(-1)) {
+        public ObservableCollection<String> GetBrandNameCollection(string device, bool bInsertAddNew = true, ControlType protocol = ControlType.No_Use) {
             ObservableCollection<String> myCollection = new ObservableCollection<String>();
 
             if (KeySetItemCollection.Any() && device.Any()) {
@@ -358,11 +357,11 @@ namespace Torbetor.Model {
         /// <returns></returns>
         public string GetSerialCfg(KeySetItem keySetItem) {
             if (KeySetItemCollection.Any()) {
-                var lstsSerialPortCfg = KeySetItemCollection.Where(v => v.DeviceType == keySetItem.DeviceType && v.BrandName == keySetItem.BrandName && v.CommProtal == keySetItem.CommProtal &&
+                var lstSerialPortCfg = KeySetItemCollection.Where(v => v.DeviceType == keySetItem.DeviceType && v.BrandName == keySetItem.BrandName && v.CommProtal == keySetItem.CommProtal &&
                                                                         v.ModelName == keySetItem.ModelName && v.FunctionType == keySetItem.FunctionType && v.UpLoadInfo == keySetItem.UpLoadInfo && v.UpLoadIP == keySetItem.UpLoadIP && v.IsShared == keySetItem.IsShared).Select(v => v.SerialPortCfg).Distinct();
 
-                if (lstsSerialPortCfg.Any()) {
-                    return lstsSerialPortCfg.First();
+                if (lstSerialPortCfg.Any()) {
+                    return lstSerialPortCfg.First();
                 }
             }
 
@@ -414,7 +413,7 @@ namespace Torbetor.Model {
         /// </summary>
         /// <param name="keySetItem"></param>
         /// <returns></returns>
-        public KeySetItem IsModify(KeySetItem keySetItem) {
+        public KeySetItem GetIdenticalKeySetItem(KeySetItem keySetItem) {
             if (KeySetItemCollection.Any()) {
                 var lst = KeySetItemCollection.Where(v => v.DeviceType == keySetItem.DeviceType && v.BrandName == keySetItem.BrandName && v.CommProtal == keySetItem.CommProtal &&
                                           v.ModelName == keySetItem.ModelName && v.FunctionType == keySetItem.FunctionType && v.ControlCode == keySetItem.ControlCode && v.SerialPortCfg == keySetItem.SerialPortCfg
@@ -444,7 +443,7 @@ namespace Torbetor.Model {
 
                 return;
             }
-            else if (IsModify(keySetItem) == null) {
+            else if (GetIdenticalKeySetItem(keySetItem) == null) {
                 int i;
                 if (keySetItem.IsUserDefined) {
                     val.ControlCode = keySetItem.ControlCode;
@@ -456,8 +455,7 @@ namespace Torbetor.Model {
                 }
                 else {
                     // Modify KeySetItem.FunctionType
-                    string strNewFuncName = keySetItem.FunctionType + "_user";
-                    keySetItem.FunctionType = strNewFuncName;
+                    keySetItem.FunctionType = keySetItem.FunctionType + "_user";
                     val = IsExists(keySetItem);
                     if (val != null) {
                         Torbetor.Database.SQLiteDBInterface.UpdateUserCollectionToDB(val.Id, keySetItem.ControlCode, keySetItem.SerialPortCfg);
@@ -485,7 +483,7 @@ namespace Torbetor.Model {
                 return;
             }
 
-            Torbetor.Database.SQLiteDBInterface.DeleteUserCollectionFromeDB(strConditionQuery, "data source=./dat/user_db.db3");   // 更新数据库
+            Torbetor.Database.SQLiteDBInterface.DeleteUserCollectionFromDB(strConditionQuery, "data source=./dat/user_db.db3");   // 更新数据库
             App.m_Database.LoadFromDatabase();
         }
 
@@ -495,15 +493,15 @@ namespace Torbetor.Model {
         /// <param name="keySetItem"></param>
         /// <param name="strDB"></param>
         public void InsertKeySetItemToSharedDB(KeySetItem keySetItem, string strDB) {
-            Torbetor.Database.SQLiteDBInterface.ParseInsertToSharedDB(keySetItem, strDB);
+            Torbetor.Database.SQLiteDBInterface.InsertToSharedDB(keySetItem, strDB);
         }
 
         public void DeleteAllDataSharedDB() {
-            Torbetor.Database.SQLiteDBInterface.DeleteAllInSharedDB("./dat/stand_net_db.db3");
-            Torbetor.Database.SQLiteDBInterface.DeleteAllInSharedDB("./dat/share_db.db3");
+            Torbetor.Database.SQLiteDBInterface.DeleteAllInSharedDB(ConstValue.StandNetSQLName);
+            Torbetor.Database.SQLiteDBInterface.DeleteAllInSharedDB(ConstValue.SharedSQLName);
         }
 
-        public ObservableCollection<String> GroupbyGetSameModelName(string[] strSelectParam) {
+        public ObservableCollection<String> GetSharedUploadInfoCollection(string[] strSelectParam) {
             return Torbetor.Database.SQLiteDBInterface.GroupByInSharedDB(strSelectParam);
         }
 

@@ -88,7 +88,7 @@ namespace Torbetor.Tests
             Assert.Equal(new[] { "RS-232", "IR", "DC12V" }, Db.GetControlTypeCollection(null));
             Assert.Equal(new[] { "Select", "Add New", "relay link" }, Db.GetDeviceTypeCollection(true, ControlType.RS232));
             Assert.Equal(new[] { "Select", "Add New", "magic" }, Db.GetBrandNameCollection("relay link", true, ControlType.RS232));
-            ObservableCollection<ModelSource> models = Db.GetModelNameCollection1("relay link", "magic", true, ControlType.RS232);
+            ObservableCollection<ModelSource> models = Db.GetModelSourceCollection("relay link", "magic", true, ControlType.RS232);
             Assert.Equal(new[] { "Select|", "Add New|", "IPA T RLY4|" }, models.Select(m => m.ModelName + "|" + m.UploadInfo));
             var functions = Db.GetFunctionCollection_share("relay link", "magic", "IPA T RLY4", ControlType.RS232, "", "", false, true);
             Assert.Equal(new[] { "Select", "Add New" }.Concat(from r in "1234" from f in new[] { "cycle", "off", "on", "sustain" } select "relay" + r + "_" + f), functions);
@@ -161,11 +161,11 @@ namespace Torbetor.Tests
             Sql("user_db.db3", "INSERT INTO ControlInfo VALUES(3,'TV','Sony','KDL-55','IR','Power','0000 0072','')");
 
             // KeySelect's condition array: device, brand, model, protocol, function ("" = any)
-            Assert.Equal(2, SQLiteDBInterface.DeleteUserCollectionFromeDB(new[] { "TV", "Sony", "KDL-40", "IR", "" }, "data source=./dat/user_db.db3"));
-            Assert.Equal(0, SQLiteDBInterface.DeleteUserCollectionFromeDB(new[] { "relay link", "magic", "IPA T RLY4", "RS-232", "" }, "data source=./dat/user_db.db3"));
+            Assert.Equal(2, SQLiteDBInterface.DeleteUserCollectionFromDB(new[] { "TV", "Sony", "KDL-40", "IR", "" }, "data source=./dat/user_db.db3"));
+            Assert.Equal(0, SQLiteDBInterface.DeleteUserCollectionFromDB(new[] { "relay link", "magic", "IPA T RLY4", "RS-232", "" }, "data source=./dat/user_db.db3"));
             Db.LoadFromDatabase();
 
-            Assert.Equal(new[] { "Select", "Add New", "KDL-55" }, Db.GetModelNameCollection1("TV", "Sony", true, ControlType.IR).Select(m => m.ModelName));
+            Assert.Equal(new[] { "Select", "Add New", "KDL-55" }, Db.GetModelSourceCollection("TV", "Sony", true, ControlType.IR).Select(m => m.ModelName));
             Assert.Equal(18, Db.KeySetItemCollection.Count(k => !k.IsUserDefined));
         }
 
@@ -194,7 +194,7 @@ namespace Torbetor.Tests
 
             Assert.Equal(3, Db.KeySetItemCollection.Count(k => k.IsShared));
             Assert.Equal("Power On", Sql("stand_net_db.db3", "SELECT group_concat(FunctionName) FROM ControlInfo"));
-            var models = Db.GetModelNameCollection1("Projector", "Epson", true, ControlType.RS232);
+            var models = Db.GetModelSourceCollection("Projector", "Epson", true, ControlType.RS232);
             Assert.Equal(new[] { "Select|", "Add New|", "EB-X41|Office A,10.0.0.1", "EB-X41|Office B,10.0.0.2" }, models.Select(m => m.ModelName + "|" + m.UploadInfo));
             Assert.Equal(new[] { "Select", "Add New", "Power Off", "Power On" },
                          Db.GetFunctionCollection_share("Projector", "Epson", "EB-X41", ControlType.RS232, "Office B", "10.0.0.2"));
@@ -207,8 +207,8 @@ namespace Torbetor.Tests
             Sql("share_db.db3", "INSERT INTO ControlInfo VALUES(2,'Projector','Epson','EB-X41','IR','Power On','0000 0001','','Office C','10.0.0.3')");
             Db.LoadFromDatabase();
 
-            Assert.Equal(new[] { "Office A,10.0.0.1" }, Db.GetModelNameCollection1("Projector", "Epson", false, ControlType.RS232).Skip(1).Select(m => m.UploadInfo));
-            Assert.Equal(new[] { "Office A,10.0.0.1", "Office C,10.0.0.3" }, Db.GetModelNameCollection1("Projector", "Epson", false).Skip(1).Select(m => m.UploadInfo));
+            Assert.Equal(new[] { "Office A,10.0.0.1" }, Db.GetModelSourceCollection("Projector", "Epson", false, ControlType.RS232).Skip(1).Select(m => m.UploadInfo));
+            Assert.Equal(new[] { "Office A,10.0.0.1", "Office C,10.0.0.3" }, Db.GetModelSourceCollection("Projector", "Epson", false).Skip(1).Select(m => m.UploadInfo));
         }
 
         [Fact]
