@@ -369,7 +369,7 @@ namespace Torbetor
         {
             if (e.AddedItems.Count > 0)
             {
-                if (((ModelSource)comModel.SelectedItem).ModelName.ToString() == "Add New")
+                if (((ModelSource)comModel.SelectedItem).ModelName == "Add New")
                 {
                     AddNew add = new AddNew(new KeySetItem(m_CurKeySet), m_KeyName, "Add New");
                     if (ConstValue.g_programWnd != null)
@@ -387,31 +387,30 @@ namespace Torbetor
                     return;
                 }
                 m_CurKeySet.ModelName = ((ModelSource)comModel.SelectedItem).ModelName; 
-                string m_CurKeySetUploadStr = comModel.SelectedValue.ToString();
-                string vTemp = string.Empty;
-                string vTempIP = string.Empty;
+                string vUploadStr = comModel.SelectedValue.ToString();
+                string vUpLoadInfo = string.Empty;
+                string vUpLoadIP = string.Empty;
                 bool IsShared = false;                
                 try
                 {
-                    if (""==m_CurKeySetUploadStr || string.Empty==m_CurKeySetUploadStr)
+                    if (""==vUploadStr || string.Empty==vUploadStr)
                     {
-                        vTemp = string.Empty;
-                        vTempIP=string.Empty;
+                        vUpLoadInfo = string.Empty;
+                        vUpLoadIP=string.Empty;
                         IsShared = false;
                     }
                     else
                     {
-                        char  []separator={','};
-                        string[] utArray = m_CurKeySetUploadStr.Split(separator);
+                        string[] utArray = vUploadStr.Split(',');
 
                         if (utArray[0]!=""  && utArray[0] != string.Empty)
                         {
-                           vTemp=utArray[0];
+                           vUpLoadInfo=utArray[0];
                            IsShared = true;
                         }
                         if (utArray[1]!="" && utArray[1] != string.Empty)
                         {
-                            vTempIP = utArray[1];
+                            vUpLoadIP = utArray[1];
                             IsShared = true;
                         }
                     } 
@@ -419,8 +418,8 @@ namespace Torbetor
                 catch
                 {
                 }
-                m_CurKeySet.UpLoadInfo = vTemp;
-                m_CurKeySet.UpLoadIP = vTempIP;
+                m_CurKeySet.UpLoadInfo = vUpLoadInfo;
+                m_CurKeySet.UpLoadIP = vUpLoadIP;
                 m_CurKeySet.IsShared = IsShared;
                 comFunction.ItemsSource = App.m_Database.GetFunctionCollection_share(m_CurKeySet.DeviceType, m_CurKeySet.BrandName, m_CurKeySet.ModelName, m_CurKeySet.CommProtal, m_CurKeySet.UpLoadInfo, m_CurKeySet.UpLoadIP, IsShared, true);
              }
@@ -566,7 +565,7 @@ namespace Torbetor
             public string m_cmbID { get; set; }
         }
 
-        structCurDel m_stucCurDel;
+        structCurDel m_structCurDel;
         private void com_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
             ComboBox tempCb = sender as ComboBox;
@@ -577,8 +576,8 @@ namespace Torbetor
                 if (pHighlightedItem != null)
                 {
                     string curItemObject = pHighlightedItem.GetValue(sender, null) as string;
-                    m_stucCurDel.m_CurrentDelete = curItemObject.ToString();
-                    m_stucCurDel.m_cmbID = tempCb.Name.ToString();
+                    m_structCurDel.m_CurrentDelete = curItemObject.ToString();
+                    m_structCurDel.m_cmbID = tempCb.Name.ToString();
                 }
 
                 ContextMenu cxMenu = new ContextMenu();
@@ -597,55 +596,55 @@ namespace Torbetor
 
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            string[] DeleItemInfoResult={string.Empty,string.Empty,string.Empty,string.Empty,string.Empty};
+            string[] vDeleteCondition={string.Empty,string.Empty,string.Empty,string.Empty,string.Empty};
             if(m_CurKeySet!=null)
             {
                 if(m_CurKeySet.CommProtal==ControlType.RS232)
                 {
-                    DeleItemInfoResult[3] = "RS-232";
+                    vDeleteCondition[3] = "RS-232";
                 }
                 else if(m_CurKeySet.CommProtal == ControlType.IR)
                 {
-                    DeleItemInfoResult[3] = "IR";
+                    vDeleteCondition[3] = "IR";
                 }
                 else
                 {
-                    DeleItemInfoResult[3] = "DC12V";
+                    vDeleteCondition[3] = "DC12V";
                 }
                 if(m_CurKeySet.DeviceType!=null && m_CurKeySet.DeviceType!="" && m_CurKeySet.DeviceType!=string.Empty && m_CurKeySet.DeviceType !="Select")
                 {
-                    DeleItemInfoResult[0] = m_CurKeySet.DeviceType;
+                    vDeleteCondition[0] = m_CurKeySet.DeviceType;
                 }
                 if(m_CurKeySet.BrandName != null  && m_CurKeySet.BrandName!="" && m_CurKeySet.BrandName!=string.Empty && m_CurKeySet.BrandName != "Select")
                 {
-                    DeleItemInfoResult[1] = m_CurKeySet.BrandName;
+                    vDeleteCondition[1] = m_CurKeySet.BrandName;
                 }
                 if(m_CurKeySet.ModelName!=null && m_CurKeySet.ModelName!="" && m_CurKeySet.ModelName!=string.Empty && m_CurKeySet.ModelName!="Select")
                 {
-                    DeleItemInfoResult[2] = m_CurKeySet.ModelName;
+                    vDeleteCondition[2] = m_CurKeySet.ModelName;
                 }
                 if(m_CurKeySet.FunctionType!=null && m_CurKeySet.FunctionType!="" && m_CurKeySet.FunctionType!=string.Empty && m_CurKeySet.FunctionType!="Select")
                 {
-                    DeleItemInfoResult[4] = m_CurKeySet.FunctionType;
+                    vDeleteCondition[4] = m_CurKeySet.FunctionType;
                 }                                  
             }
-            if(m_stucCurDel.m_cmbID =="comDevice")
+            if(m_structCurDel.m_cmbID =="comDevice")
             {
-                DeleItemInfoResult[0] = m_stucCurDel.m_CurrentDelete;
+                vDeleteCondition[0] = m_structCurDel.m_CurrentDelete;
             }
-            if(m_stucCurDel.m_cmbID=="comBrand")
+            if(m_structCurDel.m_cmbID=="comBrand")
             {
-                DeleItemInfoResult[1] = m_stucCurDel.m_CurrentDelete;
+                vDeleteCondition[1] = m_structCurDel.m_CurrentDelete;
             }
-            if(m_stucCurDel.m_cmbID =="comModel")
+            if(m_structCurDel.m_cmbID =="comModel")
             {
-                DeleItemInfoResult[2] = m_stucCurDel.m_CurrentDelete;
+                vDeleteCondition[2] = m_structCurDel.m_CurrentDelete;
             }
-            if(m_stucCurDel.m_cmbID == "comFunction")
+            if(m_structCurDel.m_cmbID == "comFunction")
             {
-                DeleItemInfoResult[4] = m_stucCurDel.m_CurrentDelete;
+                vDeleteCondition[4] = m_structCurDel.m_CurrentDelete;
             }
-            App.m_Database.DeleteUserKeySetItem(DeleItemInfoResult);
+            App.m_Database.DeleteUserKeySetItem(vDeleteCondition);
             comDevice.ItemsSource = App.m_Database.GetDeviceTypeCollection(true, ControlType.RS232);
             comProtocol.ItemsSource = App.m_Database.GetControlTypeCollection(null);
             comDevice.SelectedIndex = 0;

@@ -79,23 +79,23 @@ namespace Torbetor
                         File.Delete(sfd.FileName);
                     }
                     // Extension key
-                    int nDev = -1;
+                    int nExtFirstKey = -1;
                     if (ConstValue.CurrentLocator.Main.bIsMaster)
                     {
-                        nDev = 9;
+                        nExtFirstKey = 9;
                     }
                     else
                     {
-                        nDev = 1;
+                        nExtFirstKey = 1;
                     }
-                    string micro_file = System.Windows.Forms.Application.StartupPath + @"./dat/Torbetor.ksf";
+                    string strConfigFile = System.Windows.Forms.Application.StartupPath + ConstValue.AppConfigName;
                     // Trim a copy: the session keeps the other keypad's key settings and backlights
-                    BinarySerialize.Serialize<TorbetorConfig>(ConstValue.CurrentLocator.Main.AppConfigs, micro_file);
-                    TorbetorConfig config = BinarySerialize.DeSerialize<TorbetorConfig>(micro_file);
+                    BinarySerialize.Serialize<TorbetorConfig>(ConstValue.CurrentLocator.Main.AppConfigs, strConfigFile);
+                    TorbetorConfig config = BinarySerialize.DeSerialize<TorbetorConfig>(strConfigFile);
                     // Trime key settings
                     for (int i = 0; i < config.KeySets.CurKeySets.Count; i++)
                     {
-                        for (int j = nDev; j <= nDev + 7; j++)
+                        for (int j = nExtFirstKey; j <= nExtFirstKey + 7; j++)
                         {
                             if (config.KeySets.CurKeySets[i].KeyName == j)
                             {
@@ -108,7 +108,7 @@ namespace Torbetor
                     // Trime Backlight
                     for (int i = 0; i < config.AllBtn.backLights.Count; i++)
                     {
-                        for (int j = nDev; j <= nDev + 7; j++)
+                        for (int j = nExtFirstKey; j <= nExtFirstKey + 7; j++)
                         {
                             if (config.AllBtn.backLights[i].blKeyName == j)
                             {
@@ -120,7 +120,7 @@ namespace Torbetor
                     }
                     for (int i = 0; i < config.LightEX.backLightEXs.Count; i++)
                     {
-                        for (int j = nDev; j <= nDev + 7; j++)
+                        for (int j = nExtFirstKey; j <= nExtFirstKey + 7; j++)
                         {
                             if (config.LightEX.backLightEXs[i].blKeyName == j)
                             {
@@ -133,9 +133,9 @@ namespace Torbetor
 
                     config.bIsMasterSaveLocal = ConstValue.CurrentLocator.Main.bIsMaster;
 
-                    BinarySerialize.Serialize<TorbetorConfig>(config, micro_file);
+                    BinarySerialize.Serialize<TorbetorConfig>(config, strConfigFile);
 
-                    File.Copy(micro_file, sfd.FileName);
+                    File.Copy(strConfigFile, sfd.FileName);
                     
                     ConstValue.CurrentLocator.NewProgramWnd.RefreshStatus();
                 }
@@ -157,7 +157,7 @@ namespace Torbetor
         private void DoDataBinding()
         {
             XNamespace nSpace = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
-            XElement xEle_Iteml =
+            XElement xEle_Item1 =
                 new XElement(nSpace + "DataTemplate",
                     new XAttribute("xmlns", "http://schemas.microsoft.com/winfx/2006/xaml/presentation"),
                         new XElement(nSpace + "CheckBox",
@@ -187,7 +187,7 @@ namespace Torbetor
                             new XAttribute("Command", "{Binding NewProgramWnd.CmdKeyPressed, Mode=OneWay, Source={StaticResource Locator}}"),
                             new XAttribute("Margin", "-3,-2,-4,-4")));
 
-            DataTemplate template1 = XamlReader.Load(xEle_Iteml.CreateReader()) as DataTemplate;
+            DataTemplate template1 = XamlReader.Load(xEle_Item1.CreateReader()) as DataTemplate;
             DataTemplate template2 = XamlReader.Load(xEle_Item2.CreateReader()) as DataTemplate;
             lstKeyBoard.ItemTemplate = template2; lstKeyBoard1.ItemTemplate = template1;
             lstKeyBoard2.ItemTemplate = template2; lstKeyBoard3.ItemTemplate = template1;

@@ -252,7 +252,7 @@ namespace Torbetor
             }
             ConstValue.CurrentLocator.Main.AppConfigs.LightEX.backLightEXs.Add(lightEX);
          
-            var configPath = System.Windows.Forms.Application.StartupPath + "./dat/Torbetor.ksf";
+            var configPath = System.Windows.Forms.Application.StartupPath + ConstValue.AppConfigName;
             BinarySerialize.Serialize<TorbetorConfig>(ConstValue.CurrentLocator.Main.AppConfigs, configPath);
 
             this.Close();

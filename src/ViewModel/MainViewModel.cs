@@ -296,7 +296,7 @@ namespace Torbetor.ViewModel
                         {
                             if (dt.IsProLibrary)
                             {
-                                string dataBaseStandard = System.Windows.Forms.Application.StartupPath + "./dat/stand_db.db3";
+                                string dataBaseStandard = System.Windows.Forms.Application.StartupPath + ConstValue.StandSQLName;
                                 if (File.Exists(dataBaseStandard))
                                 {
                                     File.Delete(dataBaseStandard);
@@ -305,7 +305,7 @@ namespace Torbetor.ViewModel
                             }
                             else
                             {
-                                string dataBaseUser = System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
+                                string dataBaseUser = System.Windows.Forms.Application.StartupPath + ConstValue.UserSQLName;
                                 if (File.Exists(dataBaseUser))
                                 {
                                     File.Delete(dataBaseUser);
@@ -338,7 +338,7 @@ namespace Torbetor.ViewModel
                         {
                             if (dt.IsProLibrary)
                             {
-                                string dataBaseStandard = System.Windows.Forms.Application.StartupPath + "./dat/stand_db.db3";
+                                string dataBaseStandard = System.Windows.Forms.Application.StartupPath + ConstValue.StandSQLName;
                                 if (File.Exists(dataBaseStandard))
                                 {
                                     File.Copy(dataBaseStandard, oDialog.FileName, true);
@@ -346,7 +346,7 @@ namespace Torbetor.ViewModel
                             }
                             else
                             {
-                                string dataBaseUser = System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
+                                string dataBaseUser = System.Windows.Forms.Application.StartupPath + ConstValue.UserSQLName;
                                 if (File.Exists(dataBaseUser))
                                 {
                                     File.Copy(dataBaseUser, oDialog.FileName, true);                                                              

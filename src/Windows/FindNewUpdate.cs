@@ -332,12 +332,12 @@ namespace Torbetor
                     keySetOne.IsUserDefined = true;
                     keySetOne.IsHEX = true;
 
-                    App.m_Database.InsertKeySetItemToSharedDB(keySetOne,"./dat/share_db.db3");
+                    App.m_Database.InsertKeySetItemToSharedDB(keySetOne,ConstValue.SharedSQLName);
 
                     // when the authentication value is 3, this key set is also added to stand_net_db
                     if (bLocalMode)
                     {
-                        App.m_Database.InsertKeySetItemToSharedDB(keySetOne,"./dat/stand_net_db.db3");                    
+                        App.m_Database.InsertKeySetItemToSharedDB(keySetOne,ConstValue.StandNetSQLName);                    
                     }
                     }
                 }

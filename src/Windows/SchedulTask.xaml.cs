@@ -71,7 +71,7 @@ namespace Torbetor
                     new ObservableCollection<SchduleItem>(tempSchduleCollection.Schdules);
             }
 
-            string strFileName = System.Windows.Forms.Application.StartupPath + "./dat/Torbetor.ksf";
+            string strFileName = System.Windows.Forms.Application.StartupPath + ConstValue.AppConfigName;
             BinarySerialize.Serialize(ConstValue.CurrentLocator.Main.AppConfigs, strFileName);
             this.Close();
         }
