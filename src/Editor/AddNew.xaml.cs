@@ -113,14 +113,12 @@ namespace Torbetor
 
             if ((m_CurKeySet.SerialPortCfg.Trim() != "")&&( m_CurKeySet.CommProtal == Torbetor.Common.ControlType.RS232))
             {
-                string[] strConfig = new string[4];
-                strConfig = m_CurKeySet.SerialPortCfg.Split(',');
+                string[] strConfig = m_CurKeySet.SerialPortCfg.Split(',');
                 comBaudrate.Text = strConfig[0];
                 string strEvCheck = strConfig[1];
                 if (Convert.ToInt32(strEvCheck) > 0)
                 {
-                    int itemp = Convert.ToInt32(strEvCheck);
-                    comCheck.SelectedIndex = itemp - 1;
+                    comCheck.SelectedIndex = Convert.ToInt32(strEvCheck) - 1;
                 }
                 else
                 {
@@ -144,13 +142,13 @@ namespace Torbetor
             {
                 this.m_KeyFunction[0].comFunction.Text = this.m_CurKeySet.FunctionType;
                 
-                Torbetor.Model.KeySetItem tempkeyset = App.m_Database.GetKeySetItem(m_CurKeySet);
+                Torbetor.Model.KeySetItem dbKeySetItem = App.m_Database.GetKeySetItem(m_CurKeySet);
                 
-                    if (tempkeyset != null)
+                    if (dbKeySetItem != null)
                     {
-                        this.m_KeyFunction[0].txtCode.Text = tempkeyset.ControlCode;
+                        this.m_KeyFunction[0].txtCode.Text = dbKeySetItem.ControlCode;
 
-                        if ((radHexShow.IsChecked == true) && (m_CurKeySet.CommProtal == Torbetor.Common.ControlType.RS232) && !tempkeyset.IsHEX)
+                        if ((radHexShow.IsChecked == true) && (m_CurKeySet.CommProtal == Torbetor.Common.ControlType.RS232) && !dbKeySetItem.IsHEX)
                         {
                             this.m_KeyFunction[0].txtCode.Text = StrToHex(this.m_KeyFunction[0].txtCode.Text);
 
@@ -233,23 +231,22 @@ namespace Torbetor
                     string modelinfo = this.comModel.SelectedValue.ToString();
                     string strUploadInfo = string.Empty;
                     string strUploadIP = string.Empty;
-                    bool iBInfo = false;
+                    bool bIsShared = false;
                     try
                     {
                         if (("" != modelinfo) || (string.Empty != modelinfo))
                         {
-                            char[] charSpl = new char[] { ',' };
-                            string[] strTemp = modelinfo.Split(charSpl);
-                            if (strTemp[0] != "" && strTemp[0] != string.Empty)
+                            string[] strUploadParts = modelinfo.Split(',');
+                            if (strUploadParts[0] != "" && strUploadParts[0] != string.Empty)
                             {
-                                strUploadInfo = strTemp[0];
-                                iBInfo = true;
+                                strUploadInfo = strUploadParts[0];
+                                bIsShared = true;
                                 
                             }
-                            if (strTemp[1] != "" && strTemp[1] != string.Empty)
+                            if (strUploadParts[1] != "" && strUploadParts[1] != string.Empty)
                             {
-                                strUploadIP = strTemp[1];
-                                iBInfo = true;
+                                strUploadIP = strUploadParts[1];
+                                bIsShared = true;
 
                             }
                         }
@@ -259,7 +256,7 @@ namespace Torbetor
 
                     this.m_CurKeySet.UpLoadInfo = strUploadInfo;
                     this.m_CurKeySet.UpLoadIP = strUploadIP;
-                    this.m_CurKeySet.IsShared = iBInfo;
+                    this.m_CurKeySet.IsShared = bIsShared;
 
 
                 }
@@ -288,23 +285,22 @@ namespace Torbetor
                     string modelinfo = this.comModelIR.SelectedValue.ToString();
                     string strUploadInfo = string.Empty;
                     string strUploadIP = string.Empty;
-                    bool iBInfo = false;
+                    bool bIsShared = false;
                     try
                     {
                         if (("" != modelinfo) || (string.Empty != modelinfo))
                         {
-                            char[] charSpl = new char[] { ',' };
-                            string[] strTemp = modelinfo.Split(charSpl);
-                            if (strTemp[0] != "" && strTemp[0] != string.Empty)
+                            string[] strUploadParts = modelinfo.Split(',');
+                            if (strUploadParts[0] != "" && strUploadParts[0] != string.Empty)
                             {
-                                strUploadInfo = strTemp[0];
-                                iBInfo = true;
+                                strUploadInfo = strUploadParts[0];
+                                bIsShared = true;
 
                             }
-                            if (strTemp[1] != "" && strTemp[1] != string.Empty)
+                            if (strUploadParts[1] != "" && strUploadParts[1] != string.Empty)
                             {
-                                strUploadIP = strTemp[1];
-                                iBInfo = true;
+                                strUploadIP = strUploadParts[1];
+                                bIsShared = true;
 
                             }
                         }
@@ -314,7 +310,7 @@ namespace Torbetor
 
                     this.m_CurKeySet.UpLoadInfo = strUploadInfo;
                     this.m_CurKeySet.UpLoadIP = strUploadIP;
-                    this.m_CurKeySet.IsShared = iBInfo;
+                    this.m_CurKeySet.IsShared = bIsShared;
                 }
                 
                 foreach (var item in this.m_KeyFunction)
@@ -424,12 +420,12 @@ namespace Torbetor
             {
                 strUploadHead = "Device=" + comDevice.Text + "&Brand=" + comBrand.Text + "&Model=" + comModel.Text + "&ControlType=RS-232&SerialConf=";
 
-                int i = comCheck.SelectedIndex;
-                if (i > 0)
+                int iCheck = comCheck.SelectedIndex;
+                if (iCheck > 0)
                 {
-                    i++;
+                    iCheck++;
                 }
-                strUploadHead += comBaudrate.Text +"," + i.ToString() + "," + "1,8";
+                strUploadHead += comBaudrate.Text +"," + iCheck.ToString() + "," + "1,8";
 
                 strUploadHead = strUploadHead + "&UploadInfo=" + strUploadIP;
 
@@ -450,12 +446,12 @@ namespace Torbetor
                         keyset.DeviceType = comDevice.Text;
                         keyset.BrandName = comBrand.Text;
                         keyset.ModelName = comModel.Text;
-                        int i = comCheck.SelectedIndex;
-                        if (i > 0)
+                        int iCheck = comCheck.SelectedIndex;
+                        if (iCheck > 0)
                         {
-                            i++;
+                            iCheck++;
                         }
-                        keyset.SerialPortCfg = comBaudrate.Text + ","  + i.ToString() + ","+"1,8";
+                        keyset.SerialPortCfg = comBaudrate.Text + ","  + iCheck.ToString() + ","+"1,8";
                     }
                     else if (m_CurKeySet.CommProtal == Torbetor.Common.ControlType.IR)
                     {
@@ -473,9 +469,7 @@ namespace Torbetor
             {
                 try
                 {
-                    string appPath = System.Windows.Forms.Application.StartupPath;
-
-                    Torbetor.Update.OperateINI Ini = new Torbetor.Update.OperateINI(appPath + "./dat/config.ini");
+                    Torbetor.Update.OperateINI Ini = new Torbetor.Update.OperateINI(System.Windows.Forms.Application.StartupPath + "./dat/config.ini");
                     string strUrl = Ini.IniReadValue("upload", "uploadurl");
 
 

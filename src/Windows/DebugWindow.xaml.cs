@@ -49,7 +49,7 @@ namespace Torbetor
             s = s.Replace(" ", "");
             Byte[] buffer = new Byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (Byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
 

@@ -34,8 +34,7 @@ namespace Torbetor
             m_bHasNewFile = false;
             m_strDownINIPath = "";
 
-            String strConfigIni = System.Windows.Forms.Application.StartupPath+"./dat/config.ini";
-            m_RWINI = new OperateINI(strConfigIni);
+            m_RWINI = new OperateINI(System.Windows.Forms.Application.StartupPath+"./dat/config.ini");
 
             if ( m_RWINI.ExistINIFile() )
             {
@@ -126,7 +125,7 @@ namespace Torbetor
                 string strDown = System.Windows.Forms.Application.StartupPath+"./dat/" + StrDownload;
                 m_strDownINIPath = strDown;
 
-                OperateINI iniStat = new OperateINI(strDown);
+                OperateINI iniVersion = new OperateINI(strDown);
 
                 if (m_strUpdateURL != null && m_strUpdateURL != "")
                 {
@@ -148,9 +147,9 @@ namespace Torbetor
                     return false;
                 }
 
-                if ( iniStat.ExistINIFile() )
+                if ( iniVersion.ExistINIFile() )
                 {
-                    string strVersion = iniStat.IniReadValue("ver", "version");
+                    string strVersion = iniVersion.IniReadValue("ver", "version");
                     if ( strVersion != null && strVersion != "" && m_strVersion.CompareTo(strVersion) != 0 )
                     {
                         m_strVersion = strVersion;
@@ -244,9 +243,8 @@ namespace Torbetor
 
             string[] seps = { "\r\n" };
             string[] strAllData = m_strNewDataBase.Split(seps, StringSplitOptions.RemoveEmptyEntries);
-            string strVersion = strAllData[0].ToString();
-            char[] sep2 =  {'='};
-            string[] strArryNew = strVersion.Split(sep2);
+            string strVersionLine = strAllData[0];
+            string[] strVersionPair = strVersionLine.Split('=');
 
             int nCount = strAllData.Length;
             //parse new file
@@ -258,26 +256,24 @@ namespace Torbetor
                 {
                     if ( String.Empty != strAllData[i] && "" != strAllData[i] )
                     { 
-                    char[] seps2 = { '&' };
-                    string[] strItem = strAllData[i].ToString().Split(seps2);
+                    string[] strItem = strAllData[i].Split('&');
 
                     int nLen = strItem.Length;
                     KeySetItem keySetOne = new KeySetItem();
                     Boolean bLocalMode = false ;
                     for (int j = 0; j < nLen; j++)
                     {
-                        char[] seps3 = { '=' };
-                        string[] strItemNew = strItem[j].Split(seps3);
-                        if (String.Empty != strItemNew[0] && "" != strItemNew[0])
+                        string[] strKeyValue = strItem[j].Split('=');
+                        if (String.Empty != strKeyValue[0] && "" != strKeyValue[0])
                         {
-                            switch (strItemNew[0])
+                            switch (strKeyValue[0])
                             {
                                 case "ControlType":
-                                    if (strItemNew[1] == "IR")
+                                    if (strKeyValue[1] == "IR")
                                     {
                                         keySetOne.CommProtal = ControlType.IR;
                                     }
-                                    else if (strItemNew[1] == "RS-232")
+                                    else if (strKeyValue[1] == "RS-232")
                                     {
                                         keySetOne.CommProtal = ControlType.RS232;
                                     }
@@ -287,32 +283,32 @@ namespace Torbetor
                                     }
                                     break;
                                 case "Device":
-                                    keySetOne.DeviceType = strItemNew[1].ToString();
+                                    keySetOne.DeviceType = strKeyValue[1];
                                     break;
                                 case "Brand":
-                                    keySetOne.BrandName = strItemNew[1].ToString();
+                                    keySetOne.BrandName = strKeyValue[1];
                                     break;
                                 case "Model":
-                                    keySetOne.ModelName = strItemNew[1].ToString();
+                                    keySetOne.ModelName = strKeyValue[1];
                                     break;
                                 case "SerialConf":
-                                    keySetOne.SerialPortCfg = strItemNew[1].ToString();
+                                    keySetOne.SerialPortCfg = strKeyValue[1];
                                     break;
                                 case "Function":
-                                    keySetOne.FunctionType = strItemNew[1].ToString();
+                                    keySetOne.FunctionType = strKeyValue[1];
                                     break;
                                 case "Code":
-                                    keySetOne.ControlCode = strItemNew[1].ToString();
+                                    keySetOne.ControlCode = strKeyValue[1];
                                     break;
                                 case "UploadIp":
-                                    keySetOne.UpLoadIP = strItemNew[1].ToString();
+                                    keySetOne.UpLoadIP = strKeyValue[1];
                                     break;
                                 case "UploadInfo":
-                                    keySetOne.UpLoadInfo = strItemNew[1].ToString();
+                                    keySetOne.UpLoadInfo = strKeyValue[1];
                                     break;
                                 case "Authentication":
                                     {
-                                        if ("3" == strItemNew[1].ToString())
+                                        if ("3" == strKeyValue[1])
                                         {
                                             bLocalMode = true;
                                         }
@@ -341,7 +337,7 @@ namespace Torbetor
                     }
                     }
                 }
-                m_strVersion = strArryNew[1];
+                m_strVersion = strVersionPair[1];
                 m_RWINI.IniWriteValue("ver", "version", m_strVersion);
             }
             catch (Exception)

@@ -30,8 +30,7 @@ namespace Torbetor
             //open ini file
             m_strDownINIPath = "";
 
-            String strConfigIni = System.Windows.Forms.Application.StartupPath+"./dat/config.ini";
-            m_RWINI = new OperateINI(strConfigIni);
+            m_RWINI = new OperateINI(System.Windows.Forms.Application.StartupPath+"./dat/config.ini");
 
             if (m_RWINI.ExistINIFile())
             {
@@ -67,14 +66,14 @@ namespace Torbetor
 
         public override void butFunction_Click(object sender, RoutedEventArgs e)
         {
-            m_strUpdateURL = this.tboxUpdateURL.Text.Trim().ToString();
+            m_strUpdateURL = this.tboxUpdateURL.Text.Trim();
 
             WebClient wc = new WebClient();
             string StrDownload = "version.ini";
             string strDown = System.Windows.Forms.Application.StartupPath+"./dat/" + StrDownload;
             m_strDownINIPath = strDown;
 
-            OperateINI iniStat = new OperateINI(strDown);
+            OperateINI iniVersion = new OperateINI(strDown);
 
             if (m_strUpdateURL != null && m_strUpdateURL != "")
             {
@@ -94,9 +93,9 @@ namespace Torbetor
                 error.ShowDialog();
             }
 
-            if (iniStat.ExistINIFile())
+            if (iniVersion.ExistINIFile())
             {
-                string strVersion = iniStat.IniReadValue("ver", "version");
+                string strVersion = iniVersion.IniReadValue("ver", "version");
                 if (strVersion != null && strVersion != "" && m_strVersion.CompareTo(strVersion) != 0)
                 {
                     string strStdDbName = System.Windows.Forms.Application.StartupPath + Common.ConstValue.StandSQLName;
@@ -115,7 +114,7 @@ namespace Torbetor
                     m_strVersion = strVersion;
                 }
 
-                File.Delete(iniStat.inipath);
+                File.Delete(iniVersion.inipath);
 
             }
             this.Close();

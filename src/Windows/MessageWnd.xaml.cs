@@ -36,16 +36,16 @@ namespace Torbetor
         /// <param name="obj"></param>
         public static void TimerCallbackFunction(object obj)
         {
-            MessageWnd ver = obj as MessageWnd;
+            MessageWnd wnd = obj as MessageWnd;
 
-            if ( null == ver )
+            if ( null == wnd )
             {
                 return;
             }
 
             try
             {
-                ver.m_Timer.Dispose();
+                wnd.m_Timer.Dispose();
             }
             catch (Exception error)
             {
@@ -58,13 +58,13 @@ namespace Torbetor
                 string strLearnedCode = SerialProtocol.LearnIRCode();
                 if ( strLearnedCode.Length >= 512 )
                 {
-                    ver.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
+                    wnd.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
                     {
                         try
                         {
-                            ver.m_LearnCode = strLearnedCode;
-                            ver.m_Timer.Dispose();
-                            ver.Close();
+                            wnd.m_LearnCode = strLearnedCode;
+                            wnd.m_Timer.Dispose();
+                            wnd.Close();
                         }
                         catch (Exception error)
                         {
@@ -74,23 +74,23 @@ namespace Torbetor
             }
 
             
-            ver.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
+            wnd.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
             {
                 try
                 {
-                    if ( ver.DialogResult == false )
+                    if ( wnd.DialogResult == false )
                     {
                         return;
                     }
 
 
-                    ver.DialogResult = false;
+                    wnd.DialogResult = false;
 
-                    ver.Close();
+                    wnd.Close();
 
                     LearnFailedWnd dialog = new LearnFailedWnd();
                     dialog.ShowDialog();
-                    ver.m_LearnCode = dialog.m_LearnCode;
+                    wnd.m_LearnCode = dialog.m_LearnCode;
                 }
                 catch ( Exception error )
                 {
