@@ -55,7 +55,7 @@ namespace Torbetor.Common
         /// <summary> 
         ///校验方式为所有数据进行异或运算  
         /// </summary> 
-        private uint xorValue = 0xFFFF; 
+        private uint xorValue = 0; 
 
        public XORChksum() 
         { 
@@ -66,9 +66,9 @@ namespace Torbetor.Common
             this.HashSizeValue = 8; 
  
             /// <summary> 
-            /// 异或运算值初始化为  0xFFFF
+            /// 异或运算值初始化为 0
             /// </summary> 
-            this.xorValue = 0xFFFF; 
+            this.xorValue = 0; 
         } 
  
         /// <summary> 
@@ -77,12 +77,10 @@ namespace Torbetor.Common
 
        protected override void HashCore(byte[] array, int ibStart, int cbSize)
        {
-           uint xorResult = array[ibStart];
-           for (int j = (ibStart + 1); j < (cbSize + ibStart); j++)
+           for (int j = ibStart; j < (cbSize + ibStart); j++)
            {
-               xorResult = (xorResult ^ array[j]);
+               this.xorValue = (this.xorValue ^ array[j]);
            }
-           this.xorValue = xorResult;
        }
 
         /// <summary> 
@@ -90,8 +88,8 @@ namespace Torbetor.Common
         /// </summary> 
        protected override byte[] HashFinal()
        {
-           // Convert the result from UInt32 to byte[]. 
-           this.HashValue = BitConverter.GetBytes(xorValue);
+           // Convert the result to the 8-bit hash (HashSizeValue). 
+           this.HashValue = new byte[] { (byte)xorValue };
 
            // Return the hash. 
            return this.HashValue;
@@ -103,7 +101,7 @@ namespace Torbetor.Common
        public override void Initialize()
        {
            // Implementation should initialize all fields to their default value. 
-           xorValue = 0xFFFF;
+           xorValue = 0;
        }
 
         // This is the only thing that the user will need to use. 

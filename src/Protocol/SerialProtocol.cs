@@ -843,6 +843,8 @@ namespace Torbetor.Protocol
                                 keyItem.ModelName = "Unknown";
                                 keyItem.BrandName = "Unknown";
                                 keyItem.FunctionType = "Unknown";
+                                keyItem.CommProtal = ControlType.RS232;
+                                ksItems[index] = keyItem;
                             }
                             else
                             {
@@ -2023,7 +2025,10 @@ namespace Torbetor.Protocol
                         m_iCountOfCode += 1;
                     }
 
-                    SendKeySetting(objMemory);
+                    if (false == SendKeySetting(objMemory))
+                    {
+                        return iRet;
+                    }
                 }
 
                 iRet++;

@@ -203,6 +203,12 @@ namespace Torbetor
             }
             catch (Exception) { }
 
+            if (string.Empty == strCurTime)
+            {
+                CopyFailed copyFailed = new CopyFailed("Reading the time from the keypad failed.", "Please check the connection to the keypad and try again.");
+                copyFailed.Owner = this;
+                copyFailed.ShowDialog();
+            }
             txtCurTime.Text = "CTL3 Time: " + strCurTime;
         }
     }

@@ -70,6 +70,7 @@ namespace Torbetor
                         {
                         }
                     }));
+                    return;
                 }
             }
 
@@ -94,14 +95,14 @@ namespace Torbetor
                 }
                 catch ( Exception error )
                 {
- 
+                    MessageBox.Show(error.Message);
                 }
             }));
         }
 
         private void Window_ContentRendered(object sender, EventArgs e)
         {
-            m_Timer = new Timer(TimerCallbackFunction, this, 0, 100);
+            m_Timer = new Timer(TimerCallbackFunction, this, 0, Timeout.Infinite);
         }
     }
 }

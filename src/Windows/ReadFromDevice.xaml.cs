@@ -39,9 +39,10 @@ namespace Torbetor
                 {
                     iErrCode = SerialProtocol.ReadFromDevice();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     iErrCode = 0;
+                    MessageBox.Show(ex.Message);
                 }
                 wnd.Dispatcher.Invoke(DispatcherPriority.Normal, (System.Action)delegate
                 {
@@ -97,9 +98,10 @@ namespace Torbetor
                 {
                     iErrCode = SerialProtocol.ReadFromDevice();
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
                     iErrCode = 0;
+                    MessageBox.Show(ex.Message);
                 }
                 if (1 == iErrCode)
                 {

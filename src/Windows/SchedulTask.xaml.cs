@@ -64,12 +64,9 @@ namespace Torbetor
                 }
             }
 
-            if (tempSchduleCollection.Schdules.Count > 0)
-            {
-                ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules.Clear();
-                ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules = 
-                    new ObservableCollection<SchduleItem>(tempSchduleCollection.Schdules);
-            }
+            ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules.Clear();
+            ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules = 
+                new ObservableCollection<SchduleItem>(tempSchduleCollection.Schdules);
 
             string strFileName = System.Windows.Forms.Application.StartupPath + ConstValue.AppConfigName;
             BinarySerialize.Serialize(ConstValue.CurrentLocator.Main.AppConfigs, strFileName);

@@ -125,6 +125,9 @@ namespace Torbetor.Tests
             Assert.Equal(7 + 6144 + 4, ir.Length);
             Assert.Equal("BB 30 03 18 00 0C 0C 5A 00", Hex(ir, 0, 9));
             Assert.Equal("CA CA FE 1F", Hex(ir, 6151, 4));
+            // the checksum is one XOR byte however the data comes: ComputeHash reads a stream in 4096-byte blocks
+            Assert.Equal(new byte[] { 0xCA }, new XORChksum().ComputeHash(new MemoryStream(ir, 0, 6151)));
+            Assert.Equal(new byte[] { 0 }, new XORChksum().ComputeHash(new byte[0]));
             // SendAlarmIRKey, second half: 0x3C000 + 12*512 = 0x3D800
             Assert.Equal("03 D8 00", Hex(new ProtocolDate(new MemoryStream(block), ControlType.IR, 12, true).Address, 0, 3));
             // SendKeySetting: the RS-232 block goes where ReadRS232Code reads key 1 (0x33400), 6 x 512 bytes
