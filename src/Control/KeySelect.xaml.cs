@@ -575,8 +575,8 @@ namespace Torbetor
             {
                 if (pHighlightedItem != null)
                 {
-                    string curItemObject = pHighlightedItem.GetValue(sender, null) as string;
-                    m_structCurDel.m_CurrentDelete = curItemObject.ToString();
+                    object curItemObject = pHighlightedItem.GetValue(sender, null);
+                    m_structCurDel.m_CurrentDelete = (curItemObject is ModelSource) ? ((ModelSource)curItemObject).ModelName : (curItemObject as string ?? tempCb.Text);
                     m_structCurDel.m_cmbID = tempCb.Name.ToString();
                 }
 

@@ -182,12 +182,12 @@ namespace Torbetor.Database
                             }
                             KeySetItem.FunctionType = reader.GetString(5);
                             KeySetItem.ControlCode = reader.GetString(6);
-                            KeySetItem.SerialPortCfg = reader.GetString(7);
+                            KeySetItem.SerialPortCfg = (reader.IsDBNull(7) ? string.Empty : reader.GetString(7));
                             if (bIsShared)
                             {
                                 KeySetItem.IsShared = true;
-                                KeySetItem.UpLoadInfo = reader.GetString(8);
-                                KeySetItem.UpLoadIP = reader.GetString(9);
+                                KeySetItem.UpLoadInfo = (reader.IsDBNull(8) ? string.Empty : reader.GetString(8));
+                                KeySetItem.UpLoadIP = (reader.IsDBNull(9) ? string.Empty : reader.GetString(9));
                             }
                             else
                             {
@@ -283,7 +283,7 @@ namespace Torbetor.Database
                             }
                             KeySetItem.FunctionType = reader.GetString(5);
                             KeySetItem.ControlCode = reader.GetString(6);
-                            KeySetItem.SerialPortCfg = reader.GetString(7);
+                            KeySetItem.SerialPortCfg = (reader.IsDBNull(7) ? string.Empty : reader.GetString(7));
                             KeySetItem.IsUserDefined = true;
                             KeySetItem.IsHEX = true;
                             KeyInfoList.Add(KeySetItem);
@@ -349,7 +349,7 @@ namespace Torbetor.Database
                             }
                             KeySetItem.FunctionType = reader.GetString(5);
                             KeySetItem.ControlCode = reader.GetString(6);
-                            KeySetItem.SerialPortCfg = reader.GetString(7);
+                            KeySetItem.SerialPortCfg = (reader.IsDBNull(7) ? string.Empty : reader.GetString(7));
 
                             if (!reader.IsDBNull(8))
                             {
@@ -418,9 +418,9 @@ namespace Torbetor.Database
                             }
                             KeySetItem.FunctionType = reader.GetString(5);
                             KeySetItem.ControlCode = reader.GetString(6);
-                            KeySetItem.SerialPortCfg = reader.GetString(7);
-                            KeySetItem.UpLoadInfo = reader.GetString(8);
-                            KeySetItem.UpLoadIP = reader.GetString(9);
+                            KeySetItem.SerialPortCfg = (reader.IsDBNull(7) ? string.Empty : reader.GetString(7));
+                            KeySetItem.UpLoadInfo = (reader.IsDBNull(8) ? string.Empty : reader.GetString(8));
+                            KeySetItem.UpLoadIP = (reader.IsDBNull(9) ? string.Empty : reader.GetString(9));
                             KeySetItem.IsUserDefined = true;
                             KeySetItem.IsShared = true;
                             KeySetItem.IsHEX = true;
@@ -450,8 +450,6 @@ namespace Torbetor.Database
         {
 
             int iNewId = 0;
-
-            db = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
 
             SQLiteConnection m_dbUserConnection = new SQLiteConnection(db);
             m_dbUserConnection.Open();
@@ -485,7 +483,7 @@ namespace Torbetor.Database
             }
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
@@ -621,8 +619,8 @@ namespace Torbetor.Database
                             while (reader.Read())
                             {
                                 string strUploadInfoIP = string.Empty;
-                                strUploadInfoIP = reader.GetString(0);
-                                strUploadInfoIP = strUploadInfoIP + "," + reader.GetString(1);
+                                strUploadInfoIP = (reader.IsDBNull(0) ? string.Empty : reader.GetString(0));
+                                strUploadInfoIP = strUploadInfoIP + "," + (reader.IsDBNull(1) ? string.Empty : reader.GetString(1));
                                 UploadList.Add(strUploadInfoIP);
                             }
                         }
@@ -643,8 +641,8 @@ namespace Torbetor.Database
                             while (reader.Read())
                             {
                                 string strUploadInfoIP = string.Empty;
-                                strUploadInfoIP = reader.GetString(0);
-                                strUploadInfoIP = strUploadInfoIP + "," + reader.GetString(1);
+                                strUploadInfoIP = (reader.IsDBNull(0) ? string.Empty : reader.GetString(0));
+                                strUploadInfoIP = strUploadInfoIP + "," + (reader.IsDBNull(1) ? string.Empty : reader.GetString(1));
                                 UploadList.Add(strUploadInfoIP);
                             }
                         }
@@ -690,6 +688,7 @@ namespace Torbetor.Database
             catch (Exception)
             {
                 trans.Rollback();
+                throw;
             }
             finally
             {
@@ -704,7 +703,6 @@ namespace Torbetor.Database
         private static int DeleteUserCollectionFromSQLiteDB(string[] strConditionQuery, string db = connStringUserSQL)
         {
             String[] TableKeyName = { "TypeName", "BrandNam", "ModelName", "Control", "FunctionName", "ControlCode", "SerialConfig" };
-            db = @"data source=" + System.Windows.Forms.Application.StartupPath + "./dat/user_db.db3";
             SQLiteConnection m_dbUserConnection = new SQLiteConnection(db);
             m_dbUserConnection.Open();
 

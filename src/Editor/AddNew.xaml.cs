@@ -176,8 +176,7 @@ namespace Torbetor
                 }
                 else
                 {
-                    this.comBrand.ItemsSource = null;
-                    this.comBrand.Items.Add("Select");
+                    this.comBrand.ItemsSource = new string[] { "Select" };
                 }
                 this.comBrand.SelectedIndex = 0;
 
@@ -384,8 +383,7 @@ namespace Torbetor
                 }
                 else
                 {
-                    this.comBrandIR.ItemsSource = null;
-                    this.comBrandIR.Items.Add("Select");
+                    this.comBrandIR.ItemsSource = new string[] { "Select" };
                 }
                 this.comBrandIR.SelectedIndex = 0;
 
@@ -418,7 +416,7 @@ namespace Torbetor
             string strUploadIP = GetAddressLocalIP();
             if (m_CurKeySet.CommProtal == Torbetor.Common.ControlType.RS232)
             {
-                strUploadHead = "Device=" + comDevice.Text + "&Brand=" + comBrand.Text + "&Model=" + comModel.Text + "&ControlType=RS-232&SerialConf=";
+                strUploadHead = "Device=" + Uri.EscapeDataString(comDevice.Text) + "&Brand=" + Uri.EscapeDataString(comBrand.Text) + "&Model=" + Uri.EscapeDataString(comModel.Text) + "&ControlType=RS-232&SerialConf=";
 
                 int iCheck = comCheck.SelectedIndex;
                 if (iCheck > 0)
@@ -432,7 +430,7 @@ namespace Torbetor
             }
             else if (m_CurKeySet.CommProtal == Torbetor.Common.ControlType.IR)
             {
-                strUploadHead = "Device=" + comDeviceIR.Text + "&Brand=" + comBrandIR.Text + "&Model=" + comModelIR.Text + "&ControlType=IR&SerialConf=19200,0,1,8" + "&UploadInfo=";
+                strUploadHead = "Device=" + Uri.EscapeDataString(comDeviceIR.Text) + "&Brand=" + Uri.EscapeDataString(comBrandIR.Text) + "&Model=" + Uri.EscapeDataString(comModelIR.Text) + "&ControlType=IR&SerialConf=19200,0,1,8" + "&UploadInfo=";
                 strUploadHead = strUploadHead + strUploadIP;
             }
 
@@ -461,7 +459,15 @@ namespace Torbetor
 
                     }
                     strUploadBody = strUploadBody + keyset.FunctionType + "=" + keyset.ControlCode + "\r\n";
-                    App.m_Database.AddUserKeySetItem(keyset);
+                    try
+                    {
+                        App.m_Database.AddUserKeySetItem(keyset);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                        return;
+                    }
                 }
             }
 
@@ -473,10 +479,11 @@ namespace Torbetor
                     string strUrl = Ini.IniReadValue("upload", "uploadurl");
 
 
-                    WebClient Upload = new WebClient();
-                    string strResult = Upload.UploadString(new Uri(strUrl + "?" + strUploadHead), strUploadBody);
-
-                    Upload.Dispose();
+                    string strResult;
+                    using (WebClient Upload = new WebClient())
+                    {
+                        strResult = Upload.UploadString(new Uri(strUrl + "?" + strUploadHead), strUploadBody);
+                    }
 
                     try
                     {                        

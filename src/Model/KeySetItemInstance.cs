@@ -437,7 +437,7 @@ namespace Torbetor.Model {
         public void AddUserKeySetItem(KeySetItem keySetItem) {
             var val = IsExists(keySetItem);
             if (val == null) {
-                keySetItem.Id = Torbetor.Database.SQLiteDBInterface.AddUserCollectionToDB(keySetItem, "data source=./dat/user_db.db3");   // 更新数据库
+                keySetItem.Id = Torbetor.Database.SQLiteDBInterface.AddUserCollectionToDB(keySetItem, "data source=" + System.Windows.Forms.Application.StartupPath + ConstValue.UserSQLName);   // 更新数据库
                 keySetItem.IsUserDefined = true;
                 KeySetItemCollection.Add(keySetItem);
 
@@ -465,7 +465,7 @@ namespace Torbetor.Model {
                         return;
                     }
                     else {
-                        keySetItem.Id = Torbetor.Database.SQLiteDBInterface.AddUserCollectionToDB(keySetItem, "data source=./dat/user_db.db3");   // 更新数据库
+                        keySetItem.Id = Torbetor.Database.SQLiteDBInterface.AddUserCollectionToDB(keySetItem, "data source=" + System.Windows.Forms.Application.StartupPath + ConstValue.UserSQLName);   // 更新数据库
                         keySetItem.IsUserDefined = true;
                         keySetItem.IsHEX = true;
                         KeySetItemCollection.Add(keySetItem);
@@ -483,7 +483,7 @@ namespace Torbetor.Model {
                 return;
             }
 
-            Torbetor.Database.SQLiteDBInterface.DeleteUserCollectionFromDB(strConditionQuery, "data source=./dat/user_db.db3");   // 更新数据库
+            Torbetor.Database.SQLiteDBInterface.DeleteUserCollectionFromDB(strConditionQuery, "data source=" + System.Windows.Forms.Application.StartupPath + ConstValue.UserSQLName);   // 更新数据库
             App.m_Database.LoadFromDatabase();
         }
 

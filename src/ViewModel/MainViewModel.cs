@@ -294,23 +294,23 @@ namespace Torbetor.ViewModel
                         DatabaseType dt = new DatabaseType();
                         if (dt.ShowDialog() == true)
                         {
-                            if (dt.IsProLibrary)
+                            try
                             {
-                                string dataBaseStandard = System.Windows.Forms.Application.StartupPath + ConstValue.StandSQLName;
-                                if (File.Exists(dataBaseStandard))
+                                if (dt.IsProLibrary)
                                 {
-                                    File.Delete(dataBaseStandard);
+                                    string dataBaseStandard = System.Windows.Forms.Application.StartupPath + ConstValue.StandSQLName;
+                                    File.Copy(oDialog.FileName, dataBaseStandard, true);
                                 }
-                                File.Copy(oDialog.FileName, dataBaseStandard); 
+                                else
+                                {
+                                    string dataBaseUser = System.Windows.Forms.Application.StartupPath + ConstValue.UserSQLName;
+                                    File.Copy(oDialog.FileName, dataBaseUser, true);
+                                }
                             }
-                            else
+                            catch (IOException ex)
                             {
-                                string dataBaseUser = System.Windows.Forms.Application.StartupPath + ConstValue.UserSQLName;
-                                if (File.Exists(dataBaseUser))
-                                {
-                                    File.Delete(dataBaseUser);
-                                }
-                                File.Copy(oDialog.FileName, dataBaseUser);                                                              
+                                MessageBox.Show(ex.Message);
+                                return;
                             }
 
                             if (null != App.m_Database)

@@ -82,6 +82,7 @@ namespace Torbetor
             else
             {
                 CopyFailed error = new CopyFailed("Please check the configure,click menu Update->Update set","");
+                error.ShowDialog();
 
                 this.Close();
             }
@@ -263,8 +264,8 @@ namespace Torbetor
                     Boolean bLocalMode = false ;
                     for (int j = 0; j < nLen; j++)
                     {
-                        string[] strKeyValue = strItem[j].Split('=');
-                        if (String.Empty != strKeyValue[0] && "" != strKeyValue[0])
+                        string[] strKeyValue = strItem[j].Split(new char[] { '=' }, 2);
+                        if (String.Empty != strKeyValue[0] && "" != strKeyValue[0] && strKeyValue.Length > 1)
                         {
                             switch (strKeyValue[0])
                             {
@@ -342,6 +343,8 @@ namespace Torbetor
             }
             catch (Exception)
             {
+                CopyFailed error = new CopyFailed("update dabase file failed,please contact with customer service","");
+                error.ShowDialog();
             }
         }
 

@@ -74,6 +74,7 @@ namespace Torbetor
             m_strDownINIPath = strDown;
 
             OperateINI iniVersion = new OperateINI(strDown);
+            File.Delete(strDown);
 
             if (m_strUpdateURL != null && m_strUpdateURL != "")
             {

@@ -95,8 +95,8 @@ namespace UpdateServer
             }
         }
 
-        // The client joins the values unescaped and System.Uri escapes only what it must,
-        // so split the raw query and unescape without turning '+' into a space.
+        // The client escapes each value (Uri.EscapeDataString), so split the raw query
+        // and unescape each value, without turning '+' into a space.
         static Dictionary<string, string> ParseQuery(string strRawUrl)
         {
             Dictionary<string, string> query = new Dictionary<string, string>();

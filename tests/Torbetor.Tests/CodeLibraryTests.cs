@@ -77,6 +77,13 @@ namespace Torbetor.Tests
             Assert.False(all[4].IsHEX);     // HEX = 0
             Assert.False(all[5].IsHEX);     // no HEXINFO row
             Assert.Equal("1|Projector|Epson|EB-X41|RS232|Power On|PWR ON|9600,0,1,8|True|True|True|Office A|10.0.0.1", Row(all[19]));
+
+            // NULL in the columns that allow it (a library from elsewhere) loses no row
+            Sql("user_db.db3", "INSERT INTO ControlInfo VALUES(2,'TV','Sony','KDL-40','IR','Mute','0000 0071',NULL)");
+            Sql("share_db.db3", "INSERT INTO ControlInfo VALUES(2,'Projector','Epson','EB-X41','IR','Power On','0000 0001',NULL,NULL,NULL)");
+            Db.LoadFromDatabase();
+            Assert.Equal(22, Db.KeySetItemCollection.Count);
+            Assert.Equal("2|TV|Sony|KDL-40|IR|Mute|0000 0071||False|True|False||", Row(SQLiteDBInterface.GetKeyInfoFromDB(2, ControlType.IR, true, false)));
         }
 
         [Fact]
@@ -136,6 +143,13 @@ namespace Torbetor.Tests
             Assert.Equal("1|TV|Sony|KDL-40|IR|Power|0000 0070||True|True|False||", Row(reopened.KeySetItemCollection[0]));
             Assert.Equal("2|relay link|magic|IPA T RLY4|RS232|relay1_on_user|11|19200,0,1,8|True|True|False||", Row(reopened.KeySetItemCollection[1]));
             Assert.Equal("3|relay link|magic|IPA T RLY4|RS232|relay1_on|01|9600,0,1,8|False|False|False||", Row(reopened.KeySetItemCollection[4]));
+
+            // a write the user library refuses is not taken for saved
+            Sql("user_db.db3", "DROP TABLE ControlInfo");
+            edited.ControlCode = "0000 0072";
+            Assert.ThrowsAny<SQLiteException>(() => Db.AddUserKeySetItem(edited));
+            Assert.ThrowsAny<SQLiteException>(() => Db.AddUserKeySetItem(Item("TV", "LG", "42LB", ControlType.IR, "Power", "0000 0071")));
+            Assert.Equal(20, Db.KeySetItemCollection.Count);
         }
 
         [Fact]
@@ -161,12 +175,18 @@ namespace Torbetor.Tests
             Sql("user_db.db3", "INSERT INTO ControlInfo VALUES(3,'TV','Sony','KDL-55','IR','Power','0000 0072','')");
 
             // KeySelect's condition array: device, brand, model, protocol, function ("" = any)
-            Assert.Equal(2, SQLiteDBInterface.DeleteUserCollectionFromDB(new[] { "TV", "Sony", "KDL-40", "IR", "" }, "data source=./dat/user_db.db3"));
-            Assert.Equal(0, SQLiteDBInterface.DeleteUserCollectionFromDB(new[] { "relay link", "magic", "IPA T RLY4", "RS-232", "" }, "data source=./dat/user_db.db3"));
+            Assert.Equal(2, SQLiteDBInterface.DeleteUserCollectionFromDB(new[] { "TV", "Sony", "KDL-40", "IR", "" }, "data source=" + Dat + "user_db.db3"));
+            Assert.Equal(0, SQLiteDBInterface.DeleteUserCollectionFromDB(new[] { "relay link", "magic", "IPA T RLY4", "RS-232", "" }, "data source=" + Dat + "user_db.db3"));
             Db.LoadFromDatabase();
 
             Assert.Equal(new[] { "Select", "Add New", "KDL-55" }, Db.GetModelSourceCollection("TV", "Sony", true, ControlType.IR).Select(m => m.ModelName));
             Assert.Equal(18, Db.KeySetItemCollection.Count(k => !k.IsUserDefined));
+
+            // another library file named by the caller is the one written to and deleted from
+            File.Copy(Dat + "user_db.db3", Dat + "other_db.db3", true);
+            Assert.Equal(4, SQLiteDBInterface.AddUserCollectionToDB(Item("TV", "LG", "42LB", ControlType.IR, "Power", "0000 0073"), "data source=" + Dat + "other_db.db3"));
+            Assert.Equal(2, SQLiteDBInterface.DeleteUserCollectionFromDB(new[] { "TV", "", "", "IR", "" }, "data source=" + Dat + "other_db.db3"));
+            Assert.Equal("KDL-55", Sql("user_db.db3", "SELECT group_concat(ModelName) FROM ControlInfo"));
         }
 
         [Fact]
@@ -209,6 +229,9 @@ namespace Torbetor.Tests
 
             Assert.Equal(new[] { "Office A,10.0.0.1" }, Db.GetModelSourceCollection("Projector", "Epson", false, ControlType.RS232).Skip(1).Select(m => m.UploadInfo));
             Assert.Equal(new[] { "Office A,10.0.0.1", "Office C,10.0.0.3" }, Db.GetModelSourceCollection("Projector", "Epson", false).Skip(1).Select(m => m.UploadInfo));
+            // an entry stored without uploader (NULL) groups as "," and hides no other uploader
+            Sql("share_db.db3", "INSERT INTO ControlInfo VALUES(3,'Projector','Epson','EB-X41','RS-232','Power Off','PWR OFF','9600,0,1,8',NULL,NULL)");
+            Assert.Equal(new[] { ",", "Office A,10.0.0.1" }, Db.GetModelSourceCollection("Projector", "Epson", false, ControlType.RS232).Skip(1).Select(m => m.UploadInfo));
         }
 
         [Fact]
